@@ -1,0 +1,13 @@
+namespace AvatarFighter
+{
+    /// <summary>
+    /// ChargingMove is zero, so an unset value reads as ChargingMove.
+    /// </summary>
+    public enum Typsdf
+    {
+        ChargingMove,
+        AntiAir,
+        Fireball,
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace MyFightEngine
+{
+    /// <summary>
+    /// Button kind only; strength is not part of this value.
+    /// </summary>
+    public enum AttackButton
+    {
+        Punch,
+        Kick
+    }
+}

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using MovieClips;
 using MyInput;
@@ -73,9 +72,17 @@ namespace AvatarFighter
         {
             graphics = new GraphicsDeviceManager(this);
             graphics.PreferMultiSampling = true;
+            graphics.PreparingDeviceSettings += new EventHandler<PreparingDeviceSettingsEventArgs>(PrepareDevice);
 
             Content.RootDirectory = "Content";
             Instance = this;
+        }
+        /// <summary>
+        /// Asks for the 4 samples the console gave; a desktop driver offers no 32-sample visual.
+        /// </summary>
+        void PrepareDevice(object sender, PreparingDeviceSettingsEventArgs e)
+        {
+            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
         }
         public static void Log(string msg)
         {

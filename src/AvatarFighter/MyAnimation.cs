@@ -165,8 +165,8 @@ namespace AvatarFighter
                 {
                     this.animTime = AnimTimeLength;
                     // A non-looping animation holds on its last frame. It returns false (finished)
-                    // only for types ordered before Special_Mike, which depends on the enum order.
-                    if (type < AnimationType.Special_Mike)
+                    // only for types ordered before Special_END, which depends on the enum order.
+                    if (type < AnimationType.Special_END)
                         return false;
                 }
             }

@@ -156,10 +156,10 @@ namespace Menus
 					picked = true;
 					character = (CharacterType)selectedIndex;
 
-					// The voice clip is found by offset from Abe_0, so the Sounds enum must list
-					// the fighter clips in CharacterType order; anything past Zoe_0 plays no clip.
-					Sounds charSound = Sounds.Abe_0 + selectedIndex;
-					if (charSound <= Sounds.Zoe_0)
+					// The voice clip is found by offset from Ryan, so the Sounds enum must list
+					// the fighter clips in CharacterType order; anything past Cyndi plays no clip.
+					Sounds charSound = Sounds.Ryan + selectedIndex;
+					if (charSound <= Sounds.Cyndi)
 						Sound.Play(charSound);
 				};
 
@@ -388,7 +388,7 @@ namespace Menus
 					if (!changed)
 					{
 						currDelay = 0;
-						repeatDelay = MyFightEngine.Menu.INIT_REPEATDELAY;
+						repeatDelay = Menu.INIT_REPEATDELAY;
 					}
 				}
 

@@ -146,10 +146,10 @@ namespace Menus
                     selectionMade = true;
                     picked = true;
                     character = (CharacterType)selectedIndex;
-                    // Voice lines are assumed to follow the character order from Speak_Abe;
-                    // indices past Speak_Alien play no sound.
-                    var s = Sounds.Speak_Abe + selectedIndex;
-                    if (s <= Sounds.Speak_Alien)
+                    // Voice lines are assumed to follow the character order from Ryan;
+                    // indices past Jimmy play no sound.
+                    var s = Sounds.Ryan + selectedIndex;
+                    if (s <= Sounds.Jimmy)
                         Sound.Play(s);
                 }, this, FontAlignment.CenterWidth);
                 addChild(item);

@@ -22,7 +22,6 @@ using ProjectMercury.Renderers;
 using MyFightEngine;
 
 using AvatarShadows;
-using Avatar3DAnimation;
 using CustomModelAnimation;
 
 namespace MyFightEngine
@@ -275,18 +274,18 @@ namespace MyFightEngine
 
             NetworkComponent.Instance.WaitForAck();
 
-            particleEffect = new ParticleEffect[(int)ParticleType.NumParticleTypes];
-            particleEffect[(int)ParticleType.Dust] = Game1.Instance.Content.Load<ParticleEffect>("particles/Dust");
+            particleEffect = new ParticleEffect[(int)ParticleType.MAX];
+            particleEffect[(int)ParticleType.FallDust] = Game1.Instance.Content.Load<ParticleEffect>("particles/Dust");
             particleEffect[(int)ParticleType.FireballTrail] = Game1.Instance.Content.Load<ParticleEffect>("particles/FireballTrail");
             particleEffect[(int)ParticleType.FireballHit] = Game1.Instance.Content.Load<ParticleEffect>("particles/FireballHit");
             particleEffect[(int)ParticleType.FireSmoke] = Game1.Instance.Content.Load<ParticleEffect>("particles/FireSmoke");
             particleEffect[(int)ParticleType.Teleport] = Game1.Instance.Content.Load<ParticleEffect>("particles/Teleport");
-            particleEffect[(int)ParticleType.Regular] = Game1.Instance.Content.Load<ParticleEffect>("particles/Regular3");
+            particleEffect[(int)ParticleType.Block] = Game1.Instance.Content.Load<ParticleEffect>("particles/Regular3");
             particleEffect[(int)ParticleType.HeavyHit] = Game1.Instance.Content.Load<ParticleEffect>("particles/HeavyHit");
-            particleEffect[(int)ParticleType.Hit] = Game1.Instance.Content.Load<ParticleEffect>("particles/Sparks3");
+            particleEffect[(int)ParticleType.LightHit] = Game1.Instance.Content.Load<ParticleEffect>("particles/Sparks3");
             particleEffect[ (int)ParticleType.Flame ] = Game1.Instance.Content.Load<ParticleEffect>("particles/Flame");
             particleEffect[ (int)ParticleType.Magic ] = Game1.Instance.Content.Load<ParticleEffect>("particles/Magic");
-            particleEffect[ (int)ParticleType.Fire ] = Game1.Instance.Content.Load<ParticleEffect>("particles/Fire");
+            particleEffect[ (int)ParticleType.GreenFire ] = Game1.Instance.Content.Load<ParticleEffect>("particles/Fire");
             particleEffect[ (int)ParticleType.Uppercut ] = Game1.Instance.Content.Load<ParticleEffect>("particles/Uppercut");
             particleEffect[ (int)ParticleType.Zoom ] = Game1.Instance.Content.Load<ParticleEffect>("particles/Zoom");
 
@@ -433,9 +432,9 @@ namespace MyFightEngine
                     // plays Round1 + 2.
                     Sound.Play(Sounds.Round1 + (Round-1));
 
-                    // musicIdx is picked once per match (0..2) and offsets from Ambient1. The
+                    // musicIdx is picked once per match (0..2) and offsets from FightMusic1. The
                     // track restarts only on round one or when no music is playing.
-                    Sounds music = Sounds.Ambient1 + musicIdx;
+                    Sounds music = Sounds.FightMusic1 + musicIdx;
                     if (Game1.music == null || Round == 1)
                         Sound.PlayMusic(music);
 

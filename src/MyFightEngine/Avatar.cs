@@ -8,7 +8,7 @@ namespace MyFightEngine
     /// <summary>
     /// One fighter: its state, physics, controls, the hits it lands and the hits it takes.
     /// </summary>
-    public class Avatar
+    public partial class Avatar
     {
         public Vector2 _position;
         public Vector2 Position { get { return _position; } set { _position = value; } }
@@ -27,6 +27,12 @@ namespace MyFightEngine
         public Ultimates ultimateType;
         public float ultCooldown;
         public float ULT_COOLDOWN = 60;
+
+        /// <summary>
+        /// The CPU's brain when this fighter has no player; its Input/PrevInput stand in for the
+        /// pad's.
+        /// </summary>
+        public AIBrain brain;
 
         public bool Dead { get { return Health <= 0; } }
         public bool IsHurt { get { return false; } }
@@ -55,6 +61,11 @@ namespace MyFightEngine
 
         public virtual void Update(GameTime gameTime)
         {
+            if (brain != null)
+                brain.Update(gameTime);
+            UpdateSpecials(gameTime);
+            if (TrySpecial())
+                return;
             UpdateAnim(gameTime);
         }
 

@@ -1,0 +1,185 @@
+// Stands in for two Xbox 360 controllers on a machine that has none: starts the game with two SDL
+// virtual game controllers (controllers 1 and 2 in the game) driven by the keyboard.
+//
+// Key map          controller 1     controller 2
+//   d-pad + left stick  arrow keys   I J K L (up left down right)
+//   START            Enter            P
+//   BACK             Backspace        O
+//   A                Z                N
+//   B                X                M
+//   X                A                H
+//   Y                S                U
+//   LB               Q                7
+//   RB               W                8
+//   LT               1                9
+//   RT               2                0
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace KeyboardPads
+{
+    /// <summary>
+    /// The SDL2 calls that make and drive a virtual joystick, from the SDL library MonoGame loaded.
+    /// </summary>
+    static class Sdl
+    {
+        const string Library = "SDL2";
+
+        public const int JoystickTypeGameController = 1;
+        public const int AxisCount = 6;
+        public const int ButtonCount = 15;
+
+        static Sdl()
+        {
+            NativeLibrary.SetDllImportResolver(typeof(Sdl).Assembly, Resolve);
+        }
+
+        /// <summary>
+        /// Finds the same SDL2 that MonoGame uses: its own copy beside the program, or the system's.
+        /// </summary>
+        static IntPtr Resolve(string name, Assembly assembly, DllImportSearchPath? path)
+        {
+            IntPtr handle;
+            if (name != Library)
+                return IntPtr.Zero;
+            foreach (string file in new[] { "libSDL2-2.0.so.0", "libSDL2.so", "SDL2.dll", "libSDL2-2.0.0.dylib" })
+            {
+                if (NativeLibrary.TryLoad(file, assembly, path, out handle))
+                    return handle;
+            }
+            return IntPtr.Zero;
+        }
+
+        [DllImport(Library)]
+        public static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+
+        [DllImport(Library)]
+        public static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+
+        [DllImport(Library)]
+        public static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+
+        [DllImport(Library)]
+        public static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+
+        [DllImport(Library)]
+        public static extern IntPtr SDL_GetError();
+    }
+
+    /// <summary>
+    /// One virtual controller and the keys that press its buttons.
+    /// </summary>
+    class KeyboardPad
+    {
+        // SDL's game controller button and axis numbers of a virtual controller.
+        const int ButtonA = 0, ButtonB = 1, ButtonX = 2, ButtonY = 3, ButtonBack = 4, ButtonStart = 6;
+        const int ButtonLeftShoulder = 9, ButtonRightShoulder = 10;
+        const int ButtonDPadUp = 11, ButtonDPadDown = 12, ButtonDPadLeft = 13, ButtonDPadRight = 14;
+        const int AxisLeftX = 0, AxisLeftY = 1, AxisLeftTrigger = 4, AxisRightTrigger = 5;
+
+        readonly IntPtr joystick;
+        readonly Keys up, down, left, right, start, back, a, b, x, y, lb, rb, lt, rt;
+
+        public KeyboardPad(Keys up, Keys down, Keys left, Keys right, Keys start, Keys back,
+            Keys a, Keys b, Keys x, Keys y, Keys lb, Keys rb, Keys lt, Keys rt)
+        {
+            this.up = up; this.down = down; this.left = left; this.right = right;
+            this.start = start; this.back = back;
+            this.a = a; this.b = b; this.x = x; this.y = y;
+            this.lb = lb; this.rb = rb; this.lt = lt; this.rt = rt;
+
+            int index = Sdl.SDL_JoystickAttachVirtual(Sdl.JoystickTypeGameController, Sdl.AxisCount, Sdl.ButtonCount, 0);
+            if (index < 0)
+                throw new InvalidOperationException("SDL_JoystickAttachVirtual: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
+            joystick = Sdl.SDL_JoystickOpen(index);
+            if (joystick == IntPtr.Zero)
+                throw new InvalidOperationException("SDL_JoystickOpen: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
+            Push(new KeyboardState());
+        }
+
+        /// <summary>
+        /// Sets every button, the d-pad, the left stick and the triggers from the keys held.
+        /// </summary>
+        public void Push(KeyboardState keys)
+        {
+            Button(ButtonA, keys.IsKeyDown(a));
+            Button(ButtonB, keys.IsKeyDown(b));
+            Button(ButtonX, keys.IsKeyDown(x));
+            Button(ButtonY, keys.IsKeyDown(y));
+            Button(ButtonBack, keys.IsKeyDown(back));
+            Button(ButtonStart, keys.IsKeyDown(start));
+            Button(ButtonLeftShoulder, keys.IsKeyDown(lb));
+            Button(ButtonRightShoulder, keys.IsKeyDown(rb));
+            Button(ButtonDPadUp, keys.IsKeyDown(up));
+            Button(ButtonDPadDown, keys.IsKeyDown(down));
+            Button(ButtonDPadLeft, keys.IsKeyDown(left));
+            Button(ButtonDPadRight, keys.IsKeyDown(right));
+
+            // SDL's stick y grows downwards; a trigger at rest is at the axis minimum.
+            Axis(AxisLeftX, keys.IsKeyDown(left), keys.IsKeyDown(right));
+            Axis(AxisLeftY, keys.IsKeyDown(up), keys.IsKeyDown(down));
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, keys.IsKeyDown(lt) ? short.MaxValue : short.MinValue);
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, keys.IsKeyDown(rt) ? short.MaxValue : short.MinValue);
+        }
+
+        void Button(int button, bool pressed)
+        {
+            Sdl.SDL_JoystickSetVirtualButton(joystick, button, pressed ? (byte)1 : (byte)0);
+        }
+
+        void Axis(int axis, bool negative, bool positive)
+        {
+            short value = 0;
+            if (negative && !positive)
+                value = short.MinValue;
+            else if (positive && !negative)
+                value = short.MaxValue;
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, axis, value);
+        }
+    }
+
+    /// <summary>
+    /// Pushes the keyboard into both virtual controllers once a frame.
+    /// </summary>
+    class KeyboardPadsComponent : GameComponent
+    {
+        readonly KeyboardPad[] pads;
+
+        public KeyboardPadsComponent(Game game)
+            : base(game)
+        {
+            pads = new[]
+            {
+                new KeyboardPad(Keys.Up, Keys.Down, Keys.Left, Keys.Right, Keys.Enter, Keys.Back,
+                    Keys.Z, Keys.X, Keys.A, Keys.S, Keys.Q, Keys.W, Keys.D1, Keys.D2),
+                new KeyboardPad(Keys.I, Keys.K, Keys.J, Keys.L, Keys.P, Keys.O,
+                    Keys.N, Keys.M, Keys.H, Keys.U, Keys.D7, Keys.D8, Keys.D9, Keys.D0),
+            };
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            KeyboardState keys = Keyboard.GetState();
+            foreach (KeyboardPad pad in pads)
+                pad.Push(keys);
+            base.Update(gameTime);
+        }
+    }
+
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            // The Game1 constructor starts SDL; the pads are attached after it and before Run, so
+            // MonoGame's GamePad finds them as controllers 1 and 2.
+            using (AvatarFighter.Game1 game = new AvatarFighter.Game1())
+            {
+                game.Components.Add(new KeyboardPadsComponent(game));
+                game.Run();
+            }
+        }
+    }
+}

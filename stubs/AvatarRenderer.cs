@@ -68,7 +68,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             Vector3 dir = LightDirection;
             effect.DirectionalLight0.Direction = dir == Vector3.Zero ? Vector3.Down : Vector3.Normalize(dir);
 
-            device.BlendState = BlendState.Opaque;
             device.DepthStencilState = DepthStencilState.Default;
             device.RasterizerState = RasterizerState.CullNone;
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)

@@ -51,6 +51,11 @@ namespace Menus
             color = Color.White;
         }
 
+        public MenuItem(Vector2 pos, string tex, EXEC_FUNC exec, Menu par)
+            : this(pos, tex, exec, par, FontAlignment.Left)
+        {
+        }
+
         public MenuItem(string tex, EXEC_FUNC exec, Menu par)
         {
             execFunc = exec;

@@ -66,6 +66,9 @@ namespace KeyboardPads
         public static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
 
         [DllImport(Library)]
+        public static extern void SDL_JoystickUpdate();
+
+        [DllImport(Library)]
         public static extern IntPtr SDL_GetError();
     }
 
@@ -142,14 +145,17 @@ namespace KeyboardPads
     }
 
     /// <summary>
-    /// Pushes the keyboard into both virtual controllers once a frame.
+    /// The game with both virtual controllers, which take the keyboard's state before each update.
     /// </summary>
-    class KeyboardPadsComponent : GameComponent
+    class KeyboardPadsGame : AvatarFighter.Game1
     {
         readonly KeyboardPad[] pads;
 
-        public KeyboardPadsComponent(Game game)
-            : base(game)
+        /// <summary>
+        /// The Game1 constructor starts SDL; the pads are attached after it and before Run, so
+        /// MonoGame's GamePad finds them as controllers 1 and 2.
+        /// </summary>
+        public KeyboardPadsGame()
         {
             pads = new[]
             {
@@ -160,11 +166,16 @@ namespace KeyboardPads
             };
         }
 
-        public override void Update(GameTime gameTime)
+        /// <summary>
+        /// Pushes the keys into the pads and lets SDL take them in at once, so the game's GamePad
+        /// reads in this update already see them.
+        /// </summary>
+        protected override void Update(GameTime gameTime)
         {
             KeyboardState keys = Keyboard.GetState();
             foreach (KeyboardPad pad in pads)
                 pad.Push(keys);
+            Sdl.SDL_JoystickUpdate();
             base.Update(gameTime);
         }
     }
@@ -173,13 +184,8 @@ namespace KeyboardPads
     {
         static void Main(string[] args)
         {
-            // The Game1 constructor starts SDL; the pads are attached after it and before Run, so
-            // MonoGame's GamePad finds them as controllers 1 and 2.
-            using (AvatarFighter.Game1 game = new AvatarFighter.Game1())
-            {
-                game.Components.Add(new KeyboardPadsComponent(game));
+            using (KeyboardPadsGame game = new KeyboardPadsGame())
                 game.Run();
-            }
         }
     }
 }

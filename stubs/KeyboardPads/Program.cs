@@ -14,6 +14,7 @@
 //   LT               1                9
 //   RT               2                0
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
@@ -100,32 +101,32 @@ namespace KeyboardPads
             joystick = Sdl.SDL_JoystickOpen(index);
             if (joystick == IntPtr.Zero)
                 throw new InvalidOperationException("SDL_JoystickOpen: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
-            Push(new KeyboardState());
+            Push(key => false);
         }
 
         /// <summary>
         /// Sets every button, the d-pad, the left stick and the triggers from the keys held.
         /// </summary>
-        public void Push(KeyboardState keys)
+        public void Push(Func<Keys, bool> isDown)
         {
-            Button(ButtonA, keys.IsKeyDown(a));
-            Button(ButtonB, keys.IsKeyDown(b));
-            Button(ButtonX, keys.IsKeyDown(x));
-            Button(ButtonY, keys.IsKeyDown(y));
-            Button(ButtonBack, keys.IsKeyDown(back));
-            Button(ButtonStart, keys.IsKeyDown(start));
-            Button(ButtonLeftShoulder, keys.IsKeyDown(lb));
-            Button(ButtonRightShoulder, keys.IsKeyDown(rb));
-            Button(ButtonDPadUp, keys.IsKeyDown(up));
-            Button(ButtonDPadDown, keys.IsKeyDown(down));
-            Button(ButtonDPadLeft, keys.IsKeyDown(left));
-            Button(ButtonDPadRight, keys.IsKeyDown(right));
+            Button(ButtonA, isDown(a));
+            Button(ButtonB, isDown(b));
+            Button(ButtonX, isDown(x));
+            Button(ButtonY, isDown(y));
+            Button(ButtonBack, isDown(back));
+            Button(ButtonStart, isDown(start));
+            Button(ButtonLeftShoulder, isDown(lb));
+            Button(ButtonRightShoulder, isDown(rb));
+            Button(ButtonDPadUp, isDown(up));
+            Button(ButtonDPadDown, isDown(down));
+            Button(ButtonDPadLeft, isDown(left));
+            Button(ButtonDPadRight, isDown(right));
 
             // SDL's stick y grows downwards; a trigger at rest is at the axis minimum.
-            Axis(AxisLeftX, keys.IsKeyDown(left), keys.IsKeyDown(right));
-            Axis(AxisLeftY, keys.IsKeyDown(up), keys.IsKeyDown(down));
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, keys.IsKeyDown(lt) ? short.MaxValue : short.MinValue);
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, keys.IsKeyDown(rt) ? short.MaxValue : short.MinValue);
+            Axis(AxisLeftX, isDown(left), isDown(right));
+            Axis(AxisLeftY, isDown(up), isDown(down));
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, isDown(lt) ? short.MaxValue : short.MinValue);
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, isDown(rt) ? short.MaxValue : short.MinValue);
         }
 
         void Button(int button, bool pressed)
@@ -150,6 +151,10 @@ namespace KeyboardPads
     class KeyboardPadsGame : AvatarFighter.Game1
     {
         readonly KeyboardPad[] pads;
+        /// <summary>
+        /// Keys pressed since the last update; a tap shorter than a frame still reaches the pads.
+        /// </summary>
+        readonly HashSet<Keys> tapped = new HashSet<Keys>();
 
         /// <summary>
         /// The Game1 constructor starts SDL; the pads are attached after it and before Run, so
@@ -164,6 +169,7 @@ namespace KeyboardPads
                 new KeyboardPad(Keys.I, Keys.K, Keys.J, Keys.L, Keys.P, Keys.O,
                     Keys.N, Keys.M, Keys.H, Keys.U, Keys.D7, Keys.D8, Keys.D9, Keys.D0),
             };
+            Window.KeyDown += (sender, e) => tapped.Add(e.Key);
         }
 
         /// <summary>
@@ -174,7 +180,8 @@ namespace KeyboardPads
         {
             KeyboardState keys = Keyboard.GetState();
             foreach (KeyboardPad pad in pads)
-                pad.Push(keys);
+                pad.Push(key => keys.IsKeyDown(key) || tapped.Contains(key));
+            tapped.Clear();
             Sdl.SDL_JoystickUpdate();
             base.Update(gameTime);
         }

@@ -74,74 +74,99 @@ namespace KeyboardPads
     }
 
     /// <summary>
-    /// One virtual controller and the keys that press its buttons.
+    /// One SDL virtual game controller, set from the XNA buttons held.
     /// </summary>
-    class KeyboardPad
+    public class VirtualPad
     {
-        // SDL's game controller button and axis numbers of a virtual controller.
-        const int ButtonA = 0, ButtonB = 1, ButtonX = 2, ButtonY = 3, ButtonBack = 4, ButtonStart = 6;
-        const int ButtonLeftShoulder = 9, ButtonRightShoulder = 10;
-        const int ButtonDPadUp = 11, ButtonDPadDown = 12, ButtonDPadLeft = 13, ButtonDPadRight = 14;
+        // The XNA button on each of SDL's game controller buttons of a virtual controller.
+        static readonly Buttons[] buttons =
+        {
+            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, 0, Buttons.Start, 0, 0,
+            Buttons.LeftShoulder, Buttons.RightShoulder,
+            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight,
+        };
         const int AxisLeftX = 0, AxisLeftY = 1, AxisLeftTrigger = 4, AxisRightTrigger = 5;
 
         readonly IntPtr joystick;
-        readonly Keys up, down, left, right, start, back, a, b, x, y, lb, rb, lt, rt;
 
-        public KeyboardPad(Keys up, Keys down, Keys left, Keys right, Keys start, Keys back,
-            Keys a, Keys b, Keys x, Keys y, Keys lb, Keys rb, Keys lt, Keys rt)
+        public VirtualPad()
         {
-            this.up = up; this.down = down; this.left = left; this.right = right;
-            this.start = start; this.back = back;
-            this.a = a; this.b = b; this.x = x; this.y = y;
-            this.lb = lb; this.rb = rb; this.lt = lt; this.rt = rt;
-
             int index = Sdl.SDL_JoystickAttachVirtual(Sdl.JoystickTypeGameController, Sdl.AxisCount, Sdl.ButtonCount, 0);
             if (index < 0)
                 throw new InvalidOperationException("SDL_JoystickAttachVirtual: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
             joystick = Sdl.SDL_JoystickOpen(index);
             if (joystick == IntPtr.Zero)
                 throw new InvalidOperationException("SDL_JoystickOpen: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
-            Push(key => false);
+            Set(0);
         }
 
         /// <summary>
-        /// Sets every button, the d-pad, the left stick and the triggers from the keys held.
+        /// Sets every button, the d-pad, the left stick (with the d-pad) and the triggers.
+        /// </summary>
+        public void Set(Buttons held)
+        {
+            for (int b = 0; b < buttons.Length; b++)
+                Sdl.SDL_JoystickSetVirtualButton(joystick, b, (held & buttons[b]) != 0 ? (byte)1 : (byte)0);
+
+            // SDL's stick y grows downwards; a trigger at rest is at the axis minimum.
+            Axis(AxisLeftX, held & Buttons.DPadLeft, held & Buttons.DPadRight);
+            Axis(AxisLeftY, held & Buttons.DPadUp, held & Buttons.DPadDown);
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, (held & Buttons.LeftTrigger) != 0 ? short.MaxValue : short.MinValue);
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, (held & Buttons.RightTrigger) != 0 ? short.MaxValue : short.MinValue);
+        }
+
+        /// <summary>
+        /// Lets SDL take in what was set, so the game's next GamePad reads see it.
+        /// </summary>
+        public static void Update()
+        {
+            Sdl.SDL_JoystickUpdate();
+        }
+
+        void Axis(int axis, Buttons negative, Buttons positive)
+        {
+            short value = 0;
+            if (negative != 0 && positive == 0)
+                value = short.MinValue;
+            else if (positive != 0 && negative == 0)
+                value = short.MaxValue;
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, axis, value);
+        }
+    }
+
+    /// <summary>
+    /// One virtual controller and the keys that press its buttons.
+    /// </summary>
+    class KeyboardPad
+    {
+        static readonly Buttons[] order =
+        {
+            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight, Buttons.Start, Buttons.Back,
+            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.LeftShoulder, Buttons.RightShoulder,
+            Buttons.LeftTrigger, Buttons.RightTrigger,
+        };
+
+        readonly VirtualPad pad = new VirtualPad();
+        readonly Keys[] keys;
+
+        /// <summary>
+        /// The keys for up, down, left, right, START, BACK, A, B, X, Y, LB, RB, LT and RT.
+        /// </summary>
+        public KeyboardPad(params Keys[] keys)
+        {
+            this.keys = keys;
+        }
+
+        /// <summary>
+        /// Sets the controller from the keys held.
         /// </summary>
         public void Push(Func<Keys, bool> isDown)
         {
-            Button(ButtonA, isDown(a));
-            Button(ButtonB, isDown(b));
-            Button(ButtonX, isDown(x));
-            Button(ButtonY, isDown(y));
-            Button(ButtonBack, isDown(back));
-            Button(ButtonStart, isDown(start));
-            Button(ButtonLeftShoulder, isDown(lb));
-            Button(ButtonRightShoulder, isDown(rb));
-            Button(ButtonDPadUp, isDown(up));
-            Button(ButtonDPadDown, isDown(down));
-            Button(ButtonDPadLeft, isDown(left));
-            Button(ButtonDPadRight, isDown(right));
-
-            // SDL's stick y grows downwards; a trigger at rest is at the axis minimum.
-            Axis(AxisLeftX, isDown(left), isDown(right));
-            Axis(AxisLeftY, isDown(up), isDown(down));
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, isDown(lt) ? short.MaxValue : short.MinValue);
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, isDown(rt) ? short.MaxValue : short.MinValue);
-        }
-
-        void Button(int button, bool pressed)
-        {
-            Sdl.SDL_JoystickSetVirtualButton(joystick, button, pressed ? (byte)1 : (byte)0);
-        }
-
-        void Axis(int axis, bool negative, bool positive)
-        {
-            short value = 0;
-            if (negative && !positive)
-                value = short.MinValue;
-            else if (positive && !negative)
-                value = short.MaxValue;
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, axis, value);
+            Buttons held = 0;
+            for (int i = 0; i < order.Length; i++)
+                if (isDown(keys[i]))
+                    held |= order[i];
+            pad.Set(held);
         }
     }
 
@@ -182,7 +207,7 @@ namespace KeyboardPads
             foreach (KeyboardPad pad in pads)
                 pad.Push(key => keys.IsKeyDown(key) || tapped.Contains(key));
             tapped.Clear();
-            Sdl.SDL_JoystickUpdate();
+            VirtualPad.Update();
             base.Update(gameTime);
         }
     }

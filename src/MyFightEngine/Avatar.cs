@@ -180,7 +180,7 @@ namespace MyFightEngine
                     case AnimationType.Hit_SuperThrown:
                         return true;
                 }
-                return Dead;
+                return Dead || IsInvincible;
             }
         }
 

@@ -36,11 +36,11 @@ namespace MyFightEngine
         /// </summary>
         public static SpecialMove[] ultimates = new SpecialMove[]
         {
-            new SpecialMove("Super Fireball", new Inputs[] { D, DF, F, D, DF, F }, AttackButton.Punch, 45, AnimationType.Ultimate_Abe),
-            new SpecialMove("Stun", new Inputs[] { D, DB, B, D, DB, B }, AttackButton.Punch, 40, AnimationType.Ultimate_Jeffy),
-            new SpecialMove("Pounce Strike", new Inputs[] { D, DF, F, D, DF, F }, AttackButton.Kick, 45, AnimationType.Ultimate_Li),
-            new SpecialMove("Projectile Shield", new Inputs[] { D, DB, B, D, DB, B }, AttackButton.Kick, 40, AnimationType.Ultimate_Alien),
-            new SpecialMove("Invincible", new Inputs[] { D, DB, B, D, DB, B }, AttackButton.Punch, 50, AnimationType.Ultimate_Boxer),
+            new SpecialMove("Super Fireball", new Inputs[] { D, DF, F, D, DF, F }, AttackButton.Punch, 60, AnimationType.Ultimate_Abe),
+            new SpecialMove("Stun", new Inputs[] { D, DB, B, D, DB, B }, AttackButton.Punch, 70, AnimationType.Ultimate_Jeffy),
+            new SpecialMove("Pounce Strike", new Inputs[] { D, DF, F, D, DF, F }, AttackButton.Kick, 50, AnimationType.Ultimate_Li),
+            new SpecialMove("Projectile Shield", new Inputs[] { D, DB, B, D, DB, B }, AttackButton.Kick, 60, AnimationType.Ultimate_Alien),
+            new SpecialMove("Invincible", new Inputs[] { D, DB, B, D, DB, B }, AttackButton.Punch, 65, AnimationType.Ultimate_Boxer),
             new SpecialMove("Combo Maker", new Inputs[] { D, DF, F, D, DF, F }, AttackButton.Kick, 50, AnimationType.Ultimate_SomeGirl),
         };
 

@@ -44,6 +44,8 @@ namespace MyFightEngine.Fighters
             : base(ply, pos, Stats)
         {
             ULT_COOLDOWN = 60;
+            specials = new SpecialMoves[] { SpecialMoves.Fireball, SpecialMoves.RisingUppercut };
+            ultimateType = Ultimates.SuperFireball;
         }
     }
 }

@@ -44,6 +44,8 @@ namespace MyFightEngine.Fighters
             : base(ply, pos, Stats)
         {
             ULT_COOLDOWN = 65;
+            specials = new SpecialMoves[] { SpecialMoves.PunchCombo, SpecialMoves.Headbutt };
+            ultimateType = Ultimates.Invincible;
         }
     }
 }

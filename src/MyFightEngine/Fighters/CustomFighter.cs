@@ -17,6 +17,7 @@ namespace MyFightEngine.Fighters
                 specials[0] = (SpecialMoves)ply.specialA;
                 specials[1] = (SpecialMoves)ply.specialB;
                 ultimateType = (Ultimates)ply.ultimate;
+                ULT_COOLDOWN = SpecialMove.ultimates[ply.ultimate].ultCooldown;
             }
         }
 

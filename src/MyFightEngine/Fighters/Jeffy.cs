@@ -44,6 +44,8 @@ namespace MyFightEngine.Fighters
             : base(ply, pos, Stats)
         {
             ULT_COOLDOWN = 70;
+            specials = new SpecialMoves[] { SpecialMoves.ShoulderTackle, SpecialMoves.SuperThrow };
+            ultimateType = Ultimates.Stun;
         }
     }
 }

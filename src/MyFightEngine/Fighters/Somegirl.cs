@@ -44,6 +44,8 @@ namespace MyFightEngine.Fighters
             : base(ply, pos, Stats)
         {
             ULT_COOLDOWN = 50;
+            specials = new SpecialMoves[] { SpecialMoves.NinjaStar, SpecialMoves.DivingKick };
+            ultimateType = Ultimates.ComboMaker;
         }
     }
 }

@@ -9,8 +9,9 @@ namespace MyFightEngine
 {
     /// <summary>
     /// The CPU opponent: it reads the fight and presses the same inputs a player would. It picks a
-    /// tactic (an AIState before MAX), breaks it into steps (the AIStates after MAX, and a few
-    /// tactics that are one step themselves) and carries them out frame by frame.
+    /// tactic (an AIState before MAX), breaks it into steps (the AIStates after MAX, and the
+    /// tactics that are one step themselves) and carries them out frame by frame. Directions are
+    /// held relative to the way its fighter faces, as the fighter reads them.
     /// </summary>
     public class AIBrain
     {
@@ -24,11 +25,11 @@ namespace MyFightEngine
         public static AI_Difficulty DIFFICULTYSETTING = AI_Difficulty.Easy;
 
         /// <summary>
-        /// Distances between the fighters, in pixels: close enough to throw, to hit with a
+        /// Distances between the fighters, in pixels: near enough to throw, to reach with a
         /// standing attack, and far enough to throw fireballs from.
         /// </summary>
-        const float CLOSE_RANGE = 130;
-        const float ATTACK_RANGE = 220;
+        const float CLOSE_RANGE = Avatar.CLOSE_DISTANCE - 20;
+        const float ATTACK_RANGE = 190;
         const float FAR_RANGE = 450;
 
         static Random random = new Random();
@@ -48,7 +49,7 @@ namespace MyFightEngine
 
         /// <summary>
         /// The attack (the opponent's animation) or projectile coming at this fighter, how long it
-        /// has been seen, and whether it was answered yet.
+        /// has been seen, whether it was answered yet, and the height chosen to block it.
         /// </summary>
         object threat;
         float threatTime;
@@ -68,7 +69,7 @@ namespace MyFightEngine
             get { return MathHelper.Clamp(((int)DIFFICULTYSETTING * 3 + SingleGame.difficulty) / 12f, 0, 1); }
         }
 
-        float ReactionTime { get { return 0.45f - 0.35f * Skill; } }
+        float ReactionTime { get { return 0.3f - 0.25f * Skill; } }
         double BlockChance { get { return 0.25 + 0.7 * Skill; } }
         double TacticChance { get { return 0.4 + 0.6 * Skill; } }
 
@@ -91,7 +92,7 @@ namespace MyFightEngine
                 return;
 
             Input = new Input();
-            Avatar foe = engine.avatars[0] == self ? engine.avatars[1] : engine.avatars[0];
+            Avatar foe = self.opponent;
             if (self.Dead || foe.Dead)
                 return;
 
@@ -109,15 +110,16 @@ namespace MyFightEngine
             {
                 thinkTimer -= dt;
                 if (thinkTimer <= 0)
-                    SetTactic(random.NextDouble() < TacticChance ? RightTactic(engine, foe) : (AIState)random.Next(1, (int)AIState.MAX), foe);
+                    SetTactic(random.NextDouble() < TacticChance ? RightTactic(engine, foe) : (AIState)random.Next(1, (int)AIState.MAX));
             }
 
             if (steps.Count > 0)
             {
                 stepTime += dt;
-                if (DoStep(steps[0], engine, foe) || stepTime > 2)
+                if (DoStep(steps[0], foe) || stepTime > 2)
                     NextStep();
-                stepFrame++;
+                else
+                    stepFrame++;
             }
 
             lastY = self.Position.Y;
@@ -144,34 +146,6 @@ namespace MyFightEngine
             pressed = false;
         }
 
-        float Distance(Avatar foe)
-        {
-            return Math.Abs(foe.Position.X - self.Position.X);
-        }
-
-        /// <summary>
-        /// +1 when the opponent is to the right.
-        /// </summary>
-        int Toward(Avatar foe)
-        {
-            return foe.Position.X > self.Position.X ? 1 : foe.Position.X < self.Position.X ? -1 : self.direction;
-        }
-
-        bool InAir(Avatar a)
-        {
-            return a.Position.Y < 0;
-        }
-
-        /// <summary>
-        /// Attacks that hit low must be blocked crouching: sweeps and crouching kicks.
-        /// </summary>
-        static bool IsLowAttack(Avatar a)
-        {
-            AnimationType t = a.AnimationType;
-            return t == a.stats.crLK || t == a.stats.crHK || t == AnimationType.Attack_Sweep
-                || t == AnimationType.Attack_SlideSweep || t == AnimationType.Attack_ChunSweep || t == AnimationType.Attack_CrouchKick;
-        }
-
         /// <summary>
         /// The opponent's projectile flying at this fighter, or null.
         /// </summary>
@@ -179,7 +153,7 @@ namespace MyFightEngine
         {
             foreach (Fireball f in engine.fireballs)
             {
-                if (f.owner != self && !f.explode && Math.Abs(f.Position.X - self.Position.X) < FAR_RANGE * 1.5f
+                if (f.owner != self && !f.explode && Math.Abs(f.Position.X - self.Position.X) < FAR_RANGE
                     && Math.Sign(f.Velocity.X) == Math.Sign(self.Position.X - f.Position.X))
                     return f;
             }
@@ -195,7 +169,7 @@ namespace MyFightEngine
         {
             Fireball f = Incoming(engine);
             object t = f;
-            if (f == null && foe.IsAttacking && Distance(foe) < FAR_RANGE)
+            if (f == null && foe.IsAttacking && self.Distance < ATTACK_RANGE * 1.7f)
                 t = foe.animation;
 
             if (t != threat)
@@ -212,7 +186,9 @@ namespace MyFightEngine
                 return;
             answered = true;
 
-            bool low = f == null && IsLowAttack(foe);
+            // Low attacks are blocked crouching, the others standing (attacks from the air must
+            // be).
+            bool low = f == null && Avatar.IsLowAttack(foe.AnimationType);
             double r = random.NextDouble();
             if (r < BlockChance)
                 blockLow = low;
@@ -235,30 +211,27 @@ namespace MyFightEngine
         /// </summary>
         AIState RightTactic(FightEngine engine, Avatar foe)
         {
-            float dist = Distance(foe);
-            int fireball = -1;
-            for (int i = 0; i < self.specials.Length; i++)
-            {
-                if (SpecialMove.moves[(int)self.specials[i]].type == SpecialType.Fireball)
-                    fireball = i;
-            }
-            bool ownFireball = engine.fireballs.Exists(delegate(Fireball f) { return f.owner == self; });
-
+            float dist = self.Distance;
+            if (foe.Invulnerable)
+                return AIState.Move;
             if (self.ultCooldown <= 0)
                 return AIState.Special_1;
-            if (foe.IsAttacking && dist < CLOSE_RANGE && self.Health < foe.Health)
-                return AIState.Defend;
 
             if (dist > FAR_RANGE)
             {
-                if (fireball >= 0 && !ownFireball)
-                    return fireball == 0 ? AIState.Special_1 : AIState.Special_2;
+                // A fireball, when it has one and none of its own is on screen.
+                bool ownFireball = engine.fireballs.Exists(delegate(Fireball f) { return f.owner == self; });
+                for (int i = 0; i < self.specials.Length; i++)
+                {
+                    if (!ownFireball && SpecialMove.moves[(int)self.specials[i]].type == SpecialType.Fireball)
+                        return i == 0 ? AIState.Special_1 : AIState.Special_2;
+                }
                 return Pick(AIState.Move, AIState.RunIn, AIState.JumpIn);
             }
             if (dist > ATTACK_RANGE)
-                return Pick(AIState.Move, AIState.JumpIn, AIState.RunIn, AIState.Poke, AIState.Special_3, AIState.Special_4);
-            if (InAir(foe) || foe.AnimationType == AnimationType.Crouch)
-                return Pick(AIState.SweepCombo, AIState.Sweep, AIState.LaunchCombo);
+                return Pick(AIState.Move, AIState.JumpIn, AIState.RunIn, AIState.Special_3, AIState.Special_4);
+            if (!foe.Throwable)
+                return Pick(AIState.SweepCombo, AIState.Sweep, AIState.LaunchCombo, AIState.Poke);
             return Pick(AIState.Throw, AIState.RegularCombo, AIState.SweepCombo, AIState.LaunchCombo, AIState.Sweep, AIState.Poke);
         }
 
@@ -270,7 +243,7 @@ namespace MyFightEngine
         /// <summary>
         /// The steps that carry out a tactic.
         /// </summary>
-        void SetTactic(AIState t, Avatar foe)
+        void SetTactic(AIState t)
         {
             switch (t)
             {
@@ -286,13 +259,15 @@ namespace MyFightEngine
                 case AIState.Defend: SetSteps(t, AIState.KeepAtDistance); break;
                 case AIState.Counter: SetSteps(t, AIState.Block, AIState.CloseDistance, AIState.HeavyAttack); break;
                 default:
-                    // Special_1..4: the ultimate instead when its dial is full; a special that
-                    // is no projectile is done from up close.
+                    // Special_1..4, or the ultimate instead when its dial is full. A projectile
+                    // is thrown from anywhere, a special done in the air from a jump, the others
+                    // from up close.
                     AIState s = self.ultCooldown <= 0 ? AIState.Ultimate : t;
                     SpecialMove m = Move(s);
-                    bool ranged = s == AIState.Ultimate ? self.ultimateType == Ultimates.SuperFireball : m.type == SpecialType.Fireball;
-                    if (ranged)
+                    if (m.type == SpecialType.Fireball || (s == AIState.Ultimate && self.ultimateType == Ultimates.SuperFireball))
                         SetSteps(t, s);
+                    else if (m.type == SpecialType.InAir)
+                        SetSteps(t, AIState.CloseDistance, AIState.JumpIn, s);
                     else
                         SetSteps(t, AIState.CloseDistance, s);
                     break;
@@ -314,48 +289,48 @@ namespace MyFightEngine
         /// <summary>
         /// Carries out one step for this frame; true when it is done.
         /// </summary>
-        bool DoStep(AIState s, FightEngine engine, Avatar foe)
+        bool DoStep(AIState s, Avatar foe)
         {
-            float dist = Distance(foe);
-            int toward = Toward(foe);
+            float dist = self.Distance;
+            int forward = self.direction;
             bool crouch = tactic == AIState.SweepCombo;
 
             switch (s)
             {
                 case AIState.CloseDistance:
-                    if (dist < (tactic == AIState.Throw ? CLOSE_RANGE * 0.8f : CLOSE_RANGE))
+                    if (dist < CLOSE_RANGE)
                         return true;
-                    Hold(toward, false, false);
+                    Hold(forward, false, false);
                     return false;
 
                 case AIState.KeepAtDistance:
-                    Hold(-toward, false, false);
-                    return dist > ATTACK_RANGE && stepTime > 0.5f || stepTime > 1.2f;
+                    Hold(-forward, false, false);
+                    return (dist > ATTACK_RANGE && stepTime > 0.5f) || stepTime > 1.2f;
 
                 case AIState.Block:
                 case AIState.BlockFireball:
                     // Holding back blocks while the attack lasts; down-back against low ones.
                     if (threat == null && stepTime > 0.1f)
                         return true;
-                    Hold(-toward, false, blockLow);
+                    Hold(-forward, false, blockLow);
                     return false;
 
                 case AIState.RunIn:
                     // A double tap of forward dashes.
                     if (stepFrame < 2 || stepFrame >= 4)
-                        Hold(toward, false, false);
+                        Hold(forward, false, false);
                     return stepFrame > 12 || dist < CLOSE_RANGE;
 
                 case AIState.JumpIn:
-                    Hold(toward, true, false);
-                    return InAir(self) || stepTime > 0.3f;
+                    Hold(forward, true, false);
+                    return !self.OnGround || stepTime > 0.3f;
 
                 case AIState.LightAttack:
                     return Attack(crouch, random.Next(2) == 0 ? Input.X : Input.A);
 
                 case AIState.HeavyAttack:
                     // In the air the attack waits until the jump comes down.
-                    if (InAir(self) && self.Position.Y <= lastY)
+                    if (!self.OnGround && self.Position.Y <= lastY)
                         return false;
                     return Attack(crouch, random.Next(2) == 0 ? Input.Y : Input.B);
 
@@ -375,14 +350,14 @@ namespace MyFightEngine
         /// </summary>
         void Hold(int side, bool up, bool down)
         {
-            Input.buttons[Input.LEFT] = Input.buttons[Input.D_LEFT] = side < 0;
-            Input.buttons[Input.RIGHT] = Input.buttons[Input.D_RIGHT] = side > 0;
-            Input.buttons[Input.UP] = Input.buttons[Input.D_UP] = up;
-            Input.buttons[Input.DOWN] = Input.buttons[Input.D_DOWN] = down;
+            Input.buttons[Input.LEFT] = side < 0;
+            Input.buttons[Input.RIGHT] = side > 0;
+            Input.buttons[Input.UP] = up;
+            Input.buttons[Input.DOWN] = down;
         }
 
         /// <summary>
-        /// Holds one motion direction, relative to the way its fighter faces.
+        /// Holds one step of a motion, relative to the way its fighter faces.
         /// </summary>
         void Hold(Inputs d)
         {
@@ -395,16 +370,15 @@ namespace MyFightEngine
 
         /// <summary>
         /// Presses the buttons once, as new presses, when its fighter is free to attack (or its
-        /// last attack connected, so it may be cancelled); done once that attack is over or has
-        /// connected.
+        /// attack hit, so it may be cancelled); done once that attack is over or has connected.
         /// </summary>
         bool Attack(bool crouch, params int[] buttons)
         {
             Hold(0, false, crouch);
             if (!pressed)
             {
-                if (self.IsAttacking && !self.animation.Connected)
-                    return stepTime > 1;
+                if (!self.IsFree && !self.IsJumping && !(self.IsAttacking && self.hitConfirm))
+                    return false;
                 foreach (int b in buttons)
                 {
                     if (PrevInput.buttons[b])
@@ -416,12 +390,12 @@ namespace MyFightEngine
                 stepFrame = 0;
                 return false;
             }
-            return stepFrame > 2 && (!self.IsAttacking || self.animation.Connected);
+            return stepFrame > 1 && (!self.IsAttacking || self.animation.Connected);
         }
 
         /// <summary>
         /// Enters a special's motion, two frames per direction, then its button with the last
-        /// direction still held; the heavy button for Special_3, Special_4 and the ultimate.
+        /// direction still held: the heavy one for Special_3, Special_4 and the ultimate.
         /// </summary>
         bool Special(AIState s, SpecialMove m)
         {
@@ -431,8 +405,7 @@ namespace MyFightEngine
                 Hold(m.motion[idx]);
                 return false;
             }
-            if (m.motion.Length > 0)
-                Hold(m.motion[m.motion.Length - 1]);
+            Hold(m.motion[m.motion.Length - 1]);
             if (!pressed)
             {
                 bool heavy = s != AIState.Special_1 && s != AIState.Special_2;

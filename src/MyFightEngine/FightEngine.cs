@@ -999,6 +999,8 @@ namespace MyFightEngine
                                 p2wins == FightEngine.NUM_ROUNDS)
                             {
                                 ChangeState(FightState.FightOver);
+                                // The fall-through below would score the round again.
+                                break;
                             }
                             else
                             {

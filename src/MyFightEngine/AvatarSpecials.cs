@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using AvatarFighter;
 using MyInput;
 
@@ -150,8 +151,9 @@ namespace MyFightEngine
                     {
                         // Two balls: one straight on, the other above it, or rising from the heavy button.
                         float rise = t == AnimationType.Alien_TwinBallUp ? -250 : 0;
-                        Launch(new Fireball(this, At(100, PROJECTILE_Y + 60), new Vector2(direction * 600, 0)) { Damage = 6 });
-                        Launch(new Fireball(this, At(100, PROJECTILE_Y - 60), new Vector2(direction * 600, rise)) { Damage = 6 });
+                        Texture2D alienBall = Game1.Instance.Content.Load<Texture2D>("gfx/alienBall");
+                        Launch(new Fireball(this, At(100, PROJECTILE_Y + 60), new Vector2(direction * 600, 0)) { Damage = 6, texture = alienBall, scale = 0.7f });
+                        Launch(new Fireball(this, At(100, PROJECTILE_Y - 60), new Vector2(direction * 600, rise)) { Damage = 6, texture = alienBall, scale = 0.7f });
                         Sound.Play(Sounds.AlienBall);
                     }
                     break;

@@ -14,6 +14,7 @@
 //   LT               1                9
 //   RT               2                0
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
@@ -66,6 +67,9 @@ namespace KeyboardPads
         public static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
 
         [DllImport(Library)]
+        public static extern void SDL_JoystickUpdate();
+
+        [DllImport(Library)]
         public static extern IntPtr SDL_GetError();
     }
 
@@ -97,32 +101,32 @@ namespace KeyboardPads
             joystick = Sdl.SDL_JoystickOpen(index);
             if (joystick == IntPtr.Zero)
                 throw new InvalidOperationException("SDL_JoystickOpen: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
-            Push(new KeyboardState());
+            Push(key => false);
         }
 
         /// <summary>
         /// Sets every button, the d-pad, the left stick and the triggers from the keys held.
         /// </summary>
-        public void Push(KeyboardState keys)
+        public void Push(Func<Keys, bool> isDown)
         {
-            Button(ButtonA, keys.IsKeyDown(a));
-            Button(ButtonB, keys.IsKeyDown(b));
-            Button(ButtonX, keys.IsKeyDown(x));
-            Button(ButtonY, keys.IsKeyDown(y));
-            Button(ButtonBack, keys.IsKeyDown(back));
-            Button(ButtonStart, keys.IsKeyDown(start));
-            Button(ButtonLeftShoulder, keys.IsKeyDown(lb));
-            Button(ButtonRightShoulder, keys.IsKeyDown(rb));
-            Button(ButtonDPadUp, keys.IsKeyDown(up));
-            Button(ButtonDPadDown, keys.IsKeyDown(down));
-            Button(ButtonDPadLeft, keys.IsKeyDown(left));
-            Button(ButtonDPadRight, keys.IsKeyDown(right));
+            Button(ButtonA, isDown(a));
+            Button(ButtonB, isDown(b));
+            Button(ButtonX, isDown(x));
+            Button(ButtonY, isDown(y));
+            Button(ButtonBack, isDown(back));
+            Button(ButtonStart, isDown(start));
+            Button(ButtonLeftShoulder, isDown(lb));
+            Button(ButtonRightShoulder, isDown(rb));
+            Button(ButtonDPadUp, isDown(up));
+            Button(ButtonDPadDown, isDown(down));
+            Button(ButtonDPadLeft, isDown(left));
+            Button(ButtonDPadRight, isDown(right));
 
             // SDL's stick y grows downwards; a trigger at rest is at the axis minimum.
-            Axis(AxisLeftX, keys.IsKeyDown(left), keys.IsKeyDown(right));
-            Axis(AxisLeftY, keys.IsKeyDown(up), keys.IsKeyDown(down));
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, keys.IsKeyDown(lt) ? short.MaxValue : short.MinValue);
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, keys.IsKeyDown(rt) ? short.MaxValue : short.MinValue);
+            Axis(AxisLeftX, isDown(left), isDown(right));
+            Axis(AxisLeftY, isDown(up), isDown(down));
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, isDown(lt) ? short.MaxValue : short.MinValue);
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, isDown(rt) ? short.MaxValue : short.MinValue);
         }
 
         void Button(int button, bool pressed)
@@ -142,14 +146,21 @@ namespace KeyboardPads
     }
 
     /// <summary>
-    /// Pushes the keyboard into both virtual controllers once a frame.
+    /// The game with both virtual controllers, which take the keyboard's state before each update.
     /// </summary>
-    class KeyboardPadsComponent : GameComponent
+    class KeyboardPadsGame : AvatarFighter.Game1
     {
         readonly KeyboardPad[] pads;
+        /// <summary>
+        /// Keys pressed since the last update; a tap shorter than a frame still reaches the pads.
+        /// </summary>
+        readonly HashSet<Keys> tapped = new HashSet<Keys>();
 
-        public KeyboardPadsComponent(Game game)
-            : base(game)
+        /// <summary>
+        /// The Game1 constructor starts SDL; the pads are attached after it and before Run, so
+        /// MonoGame's GamePad finds them as controllers 1 and 2.
+        /// </summary>
+        public KeyboardPadsGame()
         {
             pads = new[]
             {
@@ -158,13 +169,20 @@ namespace KeyboardPads
                 new KeyboardPad(Keys.I, Keys.K, Keys.J, Keys.L, Keys.P, Keys.O,
                     Keys.N, Keys.M, Keys.H, Keys.U, Keys.D7, Keys.D8, Keys.D9, Keys.D0),
             };
+            Window.KeyDown += (sender, e) => tapped.Add(e.Key);
         }
 
-        public override void Update(GameTime gameTime)
+        /// <summary>
+        /// Pushes the keys into the pads and lets SDL take them in at once, so the game's GamePad
+        /// reads in this update already see them.
+        /// </summary>
+        protected override void Update(GameTime gameTime)
         {
             KeyboardState keys = Keyboard.GetState();
             foreach (KeyboardPad pad in pads)
-                pad.Push(keys);
+                pad.Push(key => keys.IsKeyDown(key) || tapped.Contains(key));
+            tapped.Clear();
+            Sdl.SDL_JoystickUpdate();
             base.Update(gameTime);
         }
     }
@@ -173,13 +191,8 @@ namespace KeyboardPads
     {
         static void Main(string[] args)
         {
-            // The Game1 constructor starts SDL; the pads are attached after it and before Run, so
-            // MonoGame's GamePad finds them as controllers 1 and 2.
-            using (AvatarFighter.Game1 game = new AvatarFighter.Game1())
-            {
-                game.Components.Add(new KeyboardPadsComponent(game));
+            using (KeyboardPadsGame game = new KeyboardPadsGame())
                 game.Run();
-            }
         }
     }
 }

@@ -24,6 +24,7 @@ namespace AvatarFighter.Tests
         readonly object platform;
         readonly MethodInfo pumpEvents;
         TimeSpan total;
+        int frames;
 
         public TestGame()
         {
@@ -41,7 +42,10 @@ namespace AvatarFighter.Tests
             total += FrameTime;
             GameTime gameTime = new GameTime(total, FrameTime);
             Update(gameTime);
-            Draw(gameTime);
+            // Every fourth frame is drawn, which keeps the run short and still goes through
+            // every screen's drawing.
+            if (++frames % 4 == 0)
+                Draw(gameTime);
         }
     }
 
@@ -136,7 +140,7 @@ namespace AvatarFighter.Tests
             bool met = false;
             Run(() =>
             {
-                for (int i = 0; i < limit && !(met = condition()); i++)
+                for (int i = 0; !(met = condition()) && i < limit; i++)
                     game.Frame(pad1, pad2);
             });
             Assert.True(met, "not reached within " + limit + " frames");

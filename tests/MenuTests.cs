@@ -35,6 +35,8 @@ namespace AvatarFighter.Tests
             ToTitle();
             Host.Press(Buttons.Start);
             Host.Until(() => Game1.Menus[0] is MainMenu, 30);
+            // A new menu takes input once its repeat delay has run out.
+            Host.Frames(Menu.INIT_REPEATDELAY);
         }
 
         static Menu Top { get { return Host.Get(() => Game1.Menus[0] as Menu); } }
@@ -48,8 +50,9 @@ namespace AvatarFighter.Tests
                 Game1.Scene.Clear();
                 Game1.Scene.addChild(new Loading());
             });
-            Host.Frames(2);
-            Assert.IsType<Intro>(Host.Get(() => Game1.Scene[1]));
+            Assert.IsType<Loading>(Host.Get(() => Game1.Scene[0]));
+            // The preload waits for the loading screen to be drawn once.
+            Host.Until(() => Game1.Scene.Count == 2 && Game1.Scene[1] is Intro, 8);
             // The intro runs 7.5 s before the title replaces it.
             Host.Frames(420);
             Assert.Equal(0, Host.Get(() => Game1.Menus.Count));
@@ -65,6 +68,7 @@ namespace AvatarFighter.Tests
             Host.Until(() => Game1.Menus[0] is MainMenu, 30);
             Assert.Equal(PlayerIndex2, Host.Get(() => Game1.Player.Input.playerIndex));
             Assert.Null(Host.Get(() => Game1.Player.gamer));
+            Host.Frames(Menu.INIT_REPEATDELAY);
             Host.Press(Buttons.B, Buttons.B);
             Host.Until(() => Game1.Menus[0] is StartMenu, 30);
         }
@@ -149,7 +153,9 @@ namespace AvatarFighter.Tests
             for (int i = 0; i < 4; i++)
                 Host.Press(Buttons.DPadDown);
             Host.Press(Buttons.A);
-            Assert.IsType<OptionsMenu>(Host.Get(() => Game1.Menus[0]));
+            Menu options = Top;
+            Assert.IsType<OptionsMenu>(options);
+            Host.Frames(Menu.INIT_REPEATDELAY);
 
             // DIFFICULTY is for the full game; the trial gets the buy screen.
             AIBrain.AI_Difficulty difficulty = AIBrain.DIFFICULTYSETTING;
@@ -157,6 +163,7 @@ namespace AvatarFighter.Tests
             Assert.Equal(difficulty, AIBrain.DIFFICULTYSETTING);
             Assert.IsType<BuyMenu>(Host.Get(() => Game1.buyMenu));
             Host.Run(() => Game1.buyMenu = null);
+            Host.Frames(1);
 
             Host.Press(Buttons.DPadDown);
             int rounds = FightEngine.NUM_ROUNDS;
@@ -193,10 +200,10 @@ namespace AvatarFighter.Tests
             Host.Press(Buttons.DPadDown);
             Host.Press(Buttons.A);
             Host.Press(Buttons.DPadUp);
-            Assert.Equal(5, Host.Get(() => Top.selectedIndex));
+            Assert.Equal(5, Host.Get(() => options.selectedIndex));
             Host.Press(Buttons.B);
             Host.Press(Buttons.DPadUp);
-            Assert.Equal(4, Host.Get(() => Top.selectedIndex));
+            Assert.Equal(4, Host.Get(() => options.selectedIndex));
 
             Host.Press(Buttons.B);
             Assert.IsType<MainMenu>(Host.Get(() => Game1.Menus[0]));

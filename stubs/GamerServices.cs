@@ -66,6 +66,14 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
+        /// Takes the purchase back, so the tests after a full-game test see a trial again.
+        /// </summary>
+        public static void SimulateRefund()
+        {
+            isTrialMode = true;
+        }
+
+        /// <summary>
         /// There is no marketplace here, so nothing is bought.
         /// </summary>
         public static void ShowMarketplace(PlayerIndex player)

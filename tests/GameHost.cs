@@ -112,6 +112,28 @@ namespace AvatarFighter.Tests
         }
 
         /// <summary>
+        /// Buys the game through the billing stand-in (true) or takes the purchase back and
+        /// starts again as a trial (false), as a new start of the game would.
+        /// </summary>
+        public static void Purchased(bool purchased)
+        {
+            if (purchased)
+            {
+                // The game sees the purchase in its next update.
+                Run(() => Microsoft.Xna.Framework.GamerServices.Guide.SimulatePurchase());
+                Frames(1);
+            }
+            else
+            {
+                Run(() =>
+                {
+                    Microsoft.Xna.Framework.GamerServices.Guide.SimulateRefund();
+                    Game1.isTrial = true;
+                });
+            }
+        }
+
+        /// <summary>
         /// Steps the game for that many frames with the buttons held on pads 1 and 2.
         /// </summary>
         public static void Frames(int count, Buttons pad1 = 0, Buttons pad2 = 0)

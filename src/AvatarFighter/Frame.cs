@@ -28,8 +28,7 @@ namespace AvatarFighter
             this.collision = collision;
             this.collision2 = collision2;
             mayaFrameIdx = int.Parse(this.texFile);
-            if (Game1.Instance != null)
-                texture = Game1.Instance.Content.Load<Texture2D>(TEXTURE);
+            texture = Game1.Instance.Content.Load<Texture2D>(TEXTURE);
         }
     }
 }

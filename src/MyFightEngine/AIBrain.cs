@@ -30,7 +30,7 @@ namespace MyFightEngine
         /// </summary>
         const float CLOSE_RANGE = Avatar.CLOSE_DISTANCE - 20;
         const float ATTACK_RANGE = 190;
-        const float FAR_RANGE = 450;
+        const float FAR_RANGE = 400;
 
         static Random random = new Random();
 
@@ -45,6 +45,7 @@ namespace MyFightEngine
         int stepFrame;
         bool pressed;
         float thinkTimer;
+        bool guard;
         float lastY;
 
         /// <summary>
@@ -69,7 +70,7 @@ namespace MyFightEngine
             get { return MathHelper.Clamp(((int)DIFFICULTYSETTING * 3 + SingleGame.difficulty) / 12f, 0, 1); }
         }
 
-        float ReactionTime { get { return 0.3f - 0.25f * Skill; } }
+        float ReactionTime { get { return 0.25f - 0.2f * Skill; } }
         double BlockChance { get { return 0.25 + 0.7 * Skill; } }
         double TacticChance { get { return 0.4 + 0.6 * Skill; } }
 
@@ -108,6 +109,10 @@ namespace MyFightEngine
 
             if (steps.Count == 0)
             {
+                // While it thinks, a watchful CPU guards against an opponent within reach:
+                // crouching against one on the ground, standing against one in the air.
+                if (guard && self.Distance < ATTACK_RANGE * 1.5f)
+                    Hold(-self.direction, false, foe.OnGround);
                 thinkTimer -= dt;
                 if (thinkTimer <= 0)
                     SetTactic(random.NextDouble() < TacticChance ? RightTactic(engine, foe) : (AIState)random.Next(1, (int)AIState.MAX));
@@ -133,7 +138,10 @@ namespace MyFightEngine
             pressed = false;
             // The pause before the next tactic shrinks as it gets stronger.
             if (steps.Count == 0)
+            {
                 thinkTimer = ReactionTime + (float)random.NextDouble() * (1 - Skill);
+                guard = random.NextDouble() < BlockChance;
+            }
         }
 
         void SetSteps(AIState t, params AIState[] s)
@@ -226,7 +234,7 @@ namespace MyFightEngine
                     if (!ownFireball && SpecialMove.moves[(int)self.specials[i]].type == SpecialType.Fireball)
                         return i == 0 ? AIState.Special_1 : AIState.Special_2;
                 }
-                return Pick(AIState.Move, AIState.RunIn, AIState.JumpIn);
+                return Pick(AIState.Move, AIState.RunIn);
             }
             if (dist > ATTACK_RANGE)
                 return Pick(AIState.Move, AIState.JumpIn, AIState.RunIn, AIState.Special_3, AIState.Special_4);
@@ -252,7 +260,7 @@ namespace MyFightEngine
                 case AIState.Throw: SetSteps(t, AIState.CloseDistance, AIState.Throw); break;
                 case AIState.JumpIn: SetSteps(t, AIState.JumpIn, AIState.HeavyAttack, AIState.LightAttack); break;
                 case AIState.RunIn: SetSteps(t, AIState.RunIn, AIState.LightAttack, AIState.HeavyAttack); break;
-                case AIState.Poke: SetSteps(t, AIState.LightAttack); break;
+                case AIState.Poke: SetSteps(t, AIState.CloseDistance, AIState.LightAttack); break;
                 case AIState.RegularCombo: SetSteps(t, AIState.CloseDistance, AIState.LightAttack, AIState.HeavyAttack); break;
                 case AIState.SweepCombo: SetSteps(t, AIState.CloseDistance, AIState.LightAttack, AIState.Sweep); break;
                 case AIState.LaunchCombo: SetSteps(t, AIState.CloseDistance, AIState.LightAttack, AIState.Special_3); break;
@@ -298,7 +306,8 @@ namespace MyFightEngine
             switch (s)
             {
                 case AIState.CloseDistance:
-                    if (dist < CLOSE_RANGE)
+                    // Pokes and sweeps from their reach, the rest from up close.
+                    if (dist < (tactic == AIState.Poke || tactic == AIState.Sweep ? ATTACK_RANGE - 20 : CLOSE_RANGE))
                         return true;
                     Hold(forward, false, false);
                     return false;
@@ -316,10 +325,10 @@ namespace MyFightEngine
                     return false;
 
                 case AIState.RunIn:
-                    // A double tap of forward dashes.
+                    // A double tap of forward dashes, and holding it keeps running.
                     if (stepFrame < 2 || stepFrame >= 4)
                         Hold(forward, false, false);
-                    return stepFrame > 12 || dist < CLOSE_RANGE;
+                    return dist < CLOSE_RANGE;
 
                 case AIState.JumpIn:
                     Hold(forward, true, false);
@@ -338,6 +347,9 @@ namespace MyFightEngine
                     return Attack(true, Input.B);
 
                 case AIState.Throw:
+                    // LP+LK, once the opponent may be thrown.
+                    if (!foe.Throwable && !pressed)
+                        return false;
                     return Attack(false, Input.X, Input.A);
 
                 default:

@@ -14,6 +14,7 @@
 //   LT               1                9
 //   RT               2                0
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
@@ -66,7 +67,71 @@ namespace KeyboardPads
         public static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
 
         [DllImport(Library)]
+        public static extern void SDL_JoystickUpdate();
+
+        [DllImport(Library)]
         public static extern IntPtr SDL_GetError();
+    }
+
+    /// <summary>
+    /// One SDL virtual game controller, set from the XNA buttons held.
+    /// </summary>
+    public class VirtualPad
+    {
+        // The XNA button on each of SDL's game controller buttons of a virtual controller.
+        static readonly Buttons[] buttons =
+        {
+            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, 0, Buttons.Start, 0, 0,
+            Buttons.LeftShoulder, Buttons.RightShoulder,
+            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight,
+        };
+        const int AxisLeftX = 0, AxisLeftY = 1, AxisLeftTrigger = 4, AxisRightTrigger = 5;
+
+        readonly IntPtr joystick;
+
+        public VirtualPad()
+        {
+            int index = Sdl.SDL_JoystickAttachVirtual(Sdl.JoystickTypeGameController, Sdl.AxisCount, Sdl.ButtonCount, 0);
+            if (index < 0)
+                throw new InvalidOperationException("SDL_JoystickAttachVirtual: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
+            joystick = Sdl.SDL_JoystickOpen(index);
+            if (joystick == IntPtr.Zero)
+                throw new InvalidOperationException("SDL_JoystickOpen: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
+            Set(0);
+        }
+
+        /// <summary>
+        /// Sets every button, the d-pad, the left stick (with the d-pad) and the triggers.
+        /// </summary>
+        public void Set(Buttons held)
+        {
+            for (int b = 0; b < buttons.Length; b++)
+                Sdl.SDL_JoystickSetVirtualButton(joystick, b, (held & buttons[b]) != 0 ? (byte)1 : (byte)0);
+
+            // SDL's stick y grows downwards; a trigger at rest is at the axis minimum.
+            Axis(AxisLeftX, held & Buttons.DPadLeft, held & Buttons.DPadRight);
+            Axis(AxisLeftY, held & Buttons.DPadUp, held & Buttons.DPadDown);
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, (held & Buttons.LeftTrigger) != 0 ? short.MaxValue : short.MinValue);
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, (held & Buttons.RightTrigger) != 0 ? short.MaxValue : short.MinValue);
+        }
+
+        /// <summary>
+        /// Lets SDL take in what was set, so the game's next GamePad reads see it.
+        /// </summary>
+        public static void Update()
+        {
+            Sdl.SDL_JoystickUpdate();
+        }
+
+        void Axis(int axis, Buttons negative, Buttons positive)
+        {
+            short value = 0;
+            if (negative != 0 && positive == 0)
+                value = short.MinValue;
+            else if (positive != 0 && negative == 0)
+                value = short.MaxValue;
+            Sdl.SDL_JoystickSetVirtualAxis(joystick, axis, value);
+        }
     }
 
     /// <summary>
@@ -74,82 +139,53 @@ namespace KeyboardPads
     /// </summary>
     class KeyboardPad
     {
-        // SDL's game controller button and axis numbers of a virtual controller.
-        const int ButtonA = 0, ButtonB = 1, ButtonX = 2, ButtonY = 3, ButtonBack = 4, ButtonStart = 6;
-        const int ButtonLeftShoulder = 9, ButtonRightShoulder = 10;
-        const int ButtonDPadUp = 11, ButtonDPadDown = 12, ButtonDPadLeft = 13, ButtonDPadRight = 14;
-        const int AxisLeftX = 0, AxisLeftY = 1, AxisLeftTrigger = 4, AxisRightTrigger = 5;
-
-        readonly IntPtr joystick;
-        readonly Keys up, down, left, right, start, back, a, b, x, y, lb, rb, lt, rt;
-
-        public KeyboardPad(Keys up, Keys down, Keys left, Keys right, Keys start, Keys back,
-            Keys a, Keys b, Keys x, Keys y, Keys lb, Keys rb, Keys lt, Keys rt)
+        static readonly Buttons[] order =
         {
-            this.up = up; this.down = down; this.left = left; this.right = right;
-            this.start = start; this.back = back;
-            this.a = a; this.b = b; this.x = x; this.y = y;
-            this.lb = lb; this.rb = rb; this.lt = lt; this.rt = rt;
+            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight, Buttons.Start, Buttons.Back,
+            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.LeftShoulder, Buttons.RightShoulder,
+            Buttons.LeftTrigger, Buttons.RightTrigger,
+        };
 
-            int index = Sdl.SDL_JoystickAttachVirtual(Sdl.JoystickTypeGameController, Sdl.AxisCount, Sdl.ButtonCount, 0);
-            if (index < 0)
-                throw new InvalidOperationException("SDL_JoystickAttachVirtual: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
-            joystick = Sdl.SDL_JoystickOpen(index);
-            if (joystick == IntPtr.Zero)
-                throw new InvalidOperationException("SDL_JoystickOpen: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
-            Push(new KeyboardState());
+        readonly VirtualPad pad = new VirtualPad();
+        readonly Keys[] keys;
+
+        /// <summary>
+        /// The keys for up, down, left, right, START, BACK, A, B, X, Y, LB, RB, LT and RT.
+        /// </summary>
+        public KeyboardPad(params Keys[] keys)
+        {
+            this.keys = keys;
         }
 
         /// <summary>
-        /// Sets every button, the d-pad, the left stick and the triggers from the keys held.
+        /// Sets the controller from the keys held.
         /// </summary>
-        public void Push(KeyboardState keys)
+        public void Push(Func<Keys, bool> isDown)
         {
-            Button(ButtonA, keys.IsKeyDown(a));
-            Button(ButtonB, keys.IsKeyDown(b));
-            Button(ButtonX, keys.IsKeyDown(x));
-            Button(ButtonY, keys.IsKeyDown(y));
-            Button(ButtonBack, keys.IsKeyDown(back));
-            Button(ButtonStart, keys.IsKeyDown(start));
-            Button(ButtonLeftShoulder, keys.IsKeyDown(lb));
-            Button(ButtonRightShoulder, keys.IsKeyDown(rb));
-            Button(ButtonDPadUp, keys.IsKeyDown(up));
-            Button(ButtonDPadDown, keys.IsKeyDown(down));
-            Button(ButtonDPadLeft, keys.IsKeyDown(left));
-            Button(ButtonDPadRight, keys.IsKeyDown(right));
-
-            // SDL's stick y grows downwards; a trigger at rest is at the axis minimum.
-            Axis(AxisLeftX, keys.IsKeyDown(left), keys.IsKeyDown(right));
-            Axis(AxisLeftY, keys.IsKeyDown(up), keys.IsKeyDown(down));
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisLeftTrigger, keys.IsKeyDown(lt) ? short.MaxValue : short.MinValue);
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, AxisRightTrigger, keys.IsKeyDown(rt) ? short.MaxValue : short.MinValue);
-        }
-
-        void Button(int button, bool pressed)
-        {
-            Sdl.SDL_JoystickSetVirtualButton(joystick, button, pressed ? (byte)1 : (byte)0);
-        }
-
-        void Axis(int axis, bool negative, bool positive)
-        {
-            short value = 0;
-            if (negative && !positive)
-                value = short.MinValue;
-            else if (positive && !negative)
-                value = short.MaxValue;
-            Sdl.SDL_JoystickSetVirtualAxis(joystick, axis, value);
+            Buttons held = 0;
+            for (int i = 0; i < order.Length; i++)
+                if (isDown(keys[i]))
+                    held |= order[i];
+            pad.Set(held);
         }
     }
 
     /// <summary>
-    /// Pushes the keyboard into both virtual controllers once a frame.
+    /// The game with both virtual controllers, which take the keyboard's state before each update.
     /// </summary>
-    class KeyboardPadsComponent : GameComponent
+    class KeyboardPadsGame : AvatarFighter.Game1
     {
         readonly KeyboardPad[] pads;
+        /// <summary>
+        /// Keys pressed since the last update; a tap shorter than a frame still reaches the pads.
+        /// </summary>
+        readonly HashSet<Keys> tapped = new HashSet<Keys>();
 
-        public KeyboardPadsComponent(Game game)
-            : base(game)
+        /// <summary>
+        /// The Game1 constructor starts SDL; the pads are attached after it and before Run, so
+        /// MonoGame's GamePad finds them as controllers 1 and 2.
+        /// </summary>
+        public KeyboardPadsGame()
         {
             pads = new[]
             {
@@ -158,13 +194,20 @@ namespace KeyboardPads
                 new KeyboardPad(Keys.I, Keys.K, Keys.J, Keys.L, Keys.P, Keys.O,
                     Keys.N, Keys.M, Keys.H, Keys.U, Keys.D7, Keys.D8, Keys.D9, Keys.D0),
             };
+            Window.KeyDown += (sender, e) => tapped.Add(e.Key);
         }
 
-        public override void Update(GameTime gameTime)
+        /// <summary>
+        /// Pushes the keys into the pads and lets SDL take them in at once, so the game's GamePad
+        /// reads in this update already see them.
+        /// </summary>
+        protected override void Update(GameTime gameTime)
         {
             KeyboardState keys = Keyboard.GetState();
             foreach (KeyboardPad pad in pads)
-                pad.Push(keys);
+                pad.Push(key => keys.IsKeyDown(key) || tapped.Contains(key));
+            tapped.Clear();
+            VirtualPad.Update();
             base.Update(gameTime);
         }
     }
@@ -173,13 +216,8 @@ namespace KeyboardPads
     {
         static void Main(string[] args)
         {
-            // The Game1 constructor starts SDL; the pads are attached after it and before Run, so
-            // MonoGame's GamePad finds them as controllers 1 and 2.
-            using (AvatarFighter.Game1 game = new AvatarFighter.Game1())
-            {
-                game.Components.Add(new KeyboardPadsComponent(game));
+            using (KeyboardPadsGame game = new KeyboardPadsGame())
                 game.Run();
-            }
         }
     }
 }

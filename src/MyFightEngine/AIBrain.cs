@@ -63,7 +63,7 @@ namespace MyFightEngine
         }
 
         /// <summary>
-        /// 0 on Easy at the start of the ladder, 1 on Hard at its end.
+        /// 0 on Easy at the start of the ladder; it grows with the setting and as the ladder goes on.
         /// </summary>
         public static float Skill
         {
@@ -71,7 +71,7 @@ namespace MyFightEngine
         }
 
         float ReactionTime { get { return 0.25f - 0.2f * Skill; } }
-        double BlockChance { get { return 0.25 + 0.7 * Skill; } }
+        double BlockChance { get { return 0.3 + 0.7 * Skill; } }
         double TacticChance { get { return 0.4 + 0.6 * Skill; } }
 
         public void Update(GameTime gameTime)
@@ -139,7 +139,7 @@ namespace MyFightEngine
             // The pause before the next tactic shrinks as it gets stronger.
             if (steps.Count == 0)
             {
-                thinkTimer = ReactionTime + (float)random.NextDouble() * (1 - Skill);
+                thinkTimer = ReactionTime + (float)random.NextDouble() * 1.5f * (1 - Skill);
                 guard = random.NextDouble() < BlockChance;
             }
         }

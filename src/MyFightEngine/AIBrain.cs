@@ -347,8 +347,8 @@ namespace MyFightEngine
                     return Attack(true, Input.B);
 
                 case AIState.Throw:
-                    // LP+LK, once the opponent may be thrown.
-                    if (!foe.Throwable && !pressed)
+                    // LP+LK, only near an opponent that may be thrown.
+                    if (!pressed && (dist >= CLOSE_RANGE || !foe.Throwable))
                         return false;
                     return Attack(false, Input.X, Input.A);
 

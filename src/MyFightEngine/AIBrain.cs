@@ -43,6 +43,9 @@ namespace MyFightEngine
         List<AIState> steps = new List<AIState>();
         float stepTime;
         int stepFrame;
+        int motionStep;
+        int motionFrames;
+        float sinceBackTap;
         bool pressed;
         float thinkTimer;
         bool guard;
@@ -127,6 +130,9 @@ namespace MyFightEngine
                     stepFrame++;
             }
 
+            // A second press of back within the fighter's double tap dashes away.
+            int back = self.direction == 1 ? Input.LEFT : Input.RIGHT;
+            sinceBackTap = Input.buttons[back] && !PrevInput.buttons[back] ? 0 : sinceBackTap + dt;
             lastY = self.Position.Y;
         }
 
@@ -136,6 +142,8 @@ namespace MyFightEngine
             stepTime = 0;
             stepFrame = 0;
             pressed = false;
+            motionStep = 0;
+            motionFrames = 0;
             // The pause before the next tactic shrinks as it gets stronger.
             if (steps.Count == 0)
             {
@@ -152,6 +160,8 @@ namespace MyFightEngine
             stepTime = 0;
             stepFrame = 0;
             pressed = false;
+            motionStep = 0;
+            motionFrames = 0;
         }
 
         /// <summary>
@@ -374,10 +384,15 @@ namespace MyFightEngine
         void Hold(Inputs d)
         {
             bool forward = d == Inputs.UpForward || d == Inputs.Forward || d == Inputs.DownForward || d == Inputs.ANY_Forward;
-            bool back = d == Inputs.UpBackward || d == Inputs.Backward || d == Inputs.DownBackward || d == Inputs.ANY_Backward;
+            bool back = IsBack(d);
             bool up = d == Inputs.Up || d == Inputs.UpForward || d == Inputs.UpBackward || d == Inputs.ANY_Up;
             bool down = d == Inputs.Down || d == Inputs.DownForward || d == Inputs.DownBackward || d == Inputs.ANY_Down;
             Hold(forward ? self.direction : back ? -self.direction : 0, up, down);
+        }
+
+        static bool IsBack(Inputs d)
+        {
+            return d == Inputs.UpBackward || d == Inputs.Backward || d == Inputs.DownBackward || d == Inputs.ANY_Backward;
         }
 
         /// <summary>
@@ -411,10 +426,24 @@ namespace MyFightEngine
         /// </summary>
         bool Special(AIState s, SpecialMove m)
         {
-            int idx = stepFrame / 2;
-            if (idx < m.motion.Length)
+            if (motionStep < m.motion.Length)
             {
-                Hold(m.motion[idx]);
+                Inputs d = m.motion[motionStep];
+                int back = self.direction == 1 ? Input.LEFT : Input.RIGHT;
+                if (motionFrames == 0 && IsBack(d) && !PrevInput.buttons[back] && sinceBackTap < 0.3f)
+                {
+                    // Pressing back again now would dash away (the fighter's double tap lasts
+                    // a quarter second), so the step before is held a little longer.
+                    if (motionStep > 0)
+                        Hold(m.motion[motionStep - 1]);
+                    return false;
+                }
+                Hold(d);
+                if (++motionFrames == 2)
+                {
+                    motionStep++;
+                    motionFrames = 0;
+                }
                 return false;
             }
             Hold(m.motion[m.motion.Length - 1]);

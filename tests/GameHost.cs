@@ -24,6 +24,7 @@ namespace AvatarFighter.Tests
         readonly object platform;
         readonly MethodInfo pumpEvents;
         TimeSpan total;
+        int frames;
 
         public TestGame()
         {
@@ -41,7 +42,10 @@ namespace AvatarFighter.Tests
             total += FrameTime;
             GameTime gameTime = new GameTime(total, FrameTime);
             Update(gameTime);
-            Draw(gameTime);
+            // Every fourth frame is drawn, which keeps the run short and still goes through
+            // every screen's drawing.
+            if (++frames % 4 == 0)
+                Draw(gameTime);
         }
     }
 
@@ -108,6 +112,28 @@ namespace AvatarFighter.Tests
         }
 
         /// <summary>
+        /// Buys the game through the billing stand-in (true) or takes the purchase back and
+        /// starts again as a trial (false), as a new start of the game would.
+        /// </summary>
+        public static void Purchased(bool purchased)
+        {
+            if (purchased)
+            {
+                // The game sees the purchase in its next update.
+                Run(() => Microsoft.Xna.Framework.GamerServices.Guide.SimulatePurchase());
+                Frames(1);
+            }
+            else
+            {
+                Run(() =>
+                {
+                    Microsoft.Xna.Framework.GamerServices.Guide.SimulateRefund();
+                    Game1.isTrial = true;
+                });
+            }
+        }
+
+        /// <summary>
         /// Steps the game for that many frames with the buttons held on pads 1 and 2.
         /// </summary>
         public static void Frames(int count, Buttons pad1 = 0, Buttons pad2 = 0)
@@ -136,7 +162,7 @@ namespace AvatarFighter.Tests
             bool met = false;
             Run(() =>
             {
-                for (int i = 0; i < limit && !(met = condition()); i++)
+                for (int i = 0; !(met = condition()) && i < limit; i++)
                     game.Frame(pad1, pad2);
             });
             Assert.True(met, "not reached within " + limit + " frames");

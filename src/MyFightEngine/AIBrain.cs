@@ -30,7 +30,7 @@ namespace MyFightEngine
         /// </summary>
         const float CLOSE_RANGE = Avatar.CLOSE_DISTANCE - 20;
         const float ATTACK_RANGE = 190;
-        const float FAR_RANGE = 450;
+        const float FAR_RANGE = 400;
 
         static Random random = new Random();
 
@@ -43,8 +43,12 @@ namespace MyFightEngine
         List<AIState> steps = new List<AIState>();
         float stepTime;
         int stepFrame;
+        int motionStep;
+        int motionFrames;
+        float sinceBackTap;
         bool pressed;
         float thinkTimer;
+        bool guard;
         float lastY;
 
         /// <summary>
@@ -62,15 +66,15 @@ namespace MyFightEngine
         }
 
         /// <summary>
-        /// 0 on Easy at the start of the ladder, 1 on Hard at its end.
+        /// 0 on Easy at the start of the ladder; it grows with the setting and as the ladder goes on.
         /// </summary>
         public static float Skill
         {
             get { return MathHelper.Clamp(((int)DIFFICULTYSETTING * 3 + SingleGame.difficulty) / 12f, 0, 1); }
         }
 
-        float ReactionTime { get { return 0.3f - 0.25f * Skill; } }
-        double BlockChance { get { return 0.25 + 0.7 * Skill; } }
+        float ReactionTime { get { return 0.25f - 0.2f * Skill; } }
+        double BlockChance { get { return 0.3 + 0.7 * Skill; } }
         double TacticChance { get { return 0.4 + 0.6 * Skill; } }
 
         public void Update(GameTime gameTime)
@@ -108,6 +112,10 @@ namespace MyFightEngine
 
             if (steps.Count == 0)
             {
+                // While it thinks, a watchful CPU guards against an opponent within reach:
+                // crouching against one on the ground, standing against one in the air.
+                if (guard && self.Distance < ATTACK_RANGE * 1.5f)
+                    Hold(-self.direction, false, foe.OnGround);
                 thinkTimer -= dt;
                 if (thinkTimer <= 0)
                     SetTactic(random.NextDouble() < TacticChance ? RightTactic(engine, foe) : (AIState)random.Next(1, (int)AIState.MAX));
@@ -122,6 +130,9 @@ namespace MyFightEngine
                     stepFrame++;
             }
 
+            // A second press of back within the fighter's double tap dashes away.
+            int back = self.direction == 1 ? Input.LEFT : Input.RIGHT;
+            sinceBackTap = Input.buttons[back] && !PrevInput.buttons[back] ? 0 : sinceBackTap + dt;
             lastY = self.Position.Y;
         }
 
@@ -131,9 +142,14 @@ namespace MyFightEngine
             stepTime = 0;
             stepFrame = 0;
             pressed = false;
+            motionStep = 0;
+            motionFrames = 0;
             // The pause before the next tactic shrinks as it gets stronger.
             if (steps.Count == 0)
-                thinkTimer = ReactionTime + (float)random.NextDouble() * (1 - Skill);
+            {
+                thinkTimer = ReactionTime + (float)random.NextDouble() * 1.5f * (1 - Skill);
+                guard = random.NextDouble() < BlockChance;
+            }
         }
 
         void SetSteps(AIState t, params AIState[] s)
@@ -144,6 +160,8 @@ namespace MyFightEngine
             stepTime = 0;
             stepFrame = 0;
             pressed = false;
+            motionStep = 0;
+            motionFrames = 0;
         }
 
         /// <summary>
@@ -226,7 +244,7 @@ namespace MyFightEngine
                     if (!ownFireball && SpecialMove.moves[(int)self.specials[i]].type == SpecialType.Fireball)
                         return i == 0 ? AIState.Special_1 : AIState.Special_2;
                 }
-                return Pick(AIState.Move, AIState.RunIn, AIState.JumpIn);
+                return Pick(AIState.Move, AIState.RunIn);
             }
             if (dist > ATTACK_RANGE)
                 return Pick(AIState.Move, AIState.JumpIn, AIState.RunIn, AIState.Special_3, AIState.Special_4);
@@ -252,7 +270,7 @@ namespace MyFightEngine
                 case AIState.Throw: SetSteps(t, AIState.CloseDistance, AIState.Throw); break;
                 case AIState.JumpIn: SetSteps(t, AIState.JumpIn, AIState.HeavyAttack, AIState.LightAttack); break;
                 case AIState.RunIn: SetSteps(t, AIState.RunIn, AIState.LightAttack, AIState.HeavyAttack); break;
-                case AIState.Poke: SetSteps(t, AIState.LightAttack); break;
+                case AIState.Poke: SetSteps(t, AIState.CloseDistance, AIState.LightAttack); break;
                 case AIState.RegularCombo: SetSteps(t, AIState.CloseDistance, AIState.LightAttack, AIState.HeavyAttack); break;
                 case AIState.SweepCombo: SetSteps(t, AIState.CloseDistance, AIState.LightAttack, AIState.Sweep); break;
                 case AIState.LaunchCombo: SetSteps(t, AIState.CloseDistance, AIState.LightAttack, AIState.Special_3); break;
@@ -298,7 +316,8 @@ namespace MyFightEngine
             switch (s)
             {
                 case AIState.CloseDistance:
-                    if (dist < CLOSE_RANGE)
+                    // Pokes and sweeps from their reach, the rest from up close.
+                    if (dist < (tactic == AIState.Poke || tactic == AIState.Sweep ? ATTACK_RANGE - 20 : CLOSE_RANGE))
                         return true;
                     Hold(forward, false, false);
                     return false;
@@ -316,10 +335,10 @@ namespace MyFightEngine
                     return false;
 
                 case AIState.RunIn:
-                    // A double tap of forward dashes.
+                    // A double tap of forward dashes, and holding it keeps running.
                     if (stepFrame < 2 || stepFrame >= 4)
                         Hold(forward, false, false);
-                    return stepFrame > 12 || dist < CLOSE_RANGE;
+                    return dist < CLOSE_RANGE;
 
                 case AIState.JumpIn:
                     Hold(forward, true, false);
@@ -338,6 +357,9 @@ namespace MyFightEngine
                     return Attack(true, Input.B);
 
                 case AIState.Throw:
+                    // LP+LK, only near an opponent that may be thrown.
+                    if (!pressed && (dist >= CLOSE_RANGE || !foe.Throwable))
+                        return false;
                     return Attack(false, Input.X, Input.A);
 
                 default:
@@ -362,10 +384,15 @@ namespace MyFightEngine
         void Hold(Inputs d)
         {
             bool forward = d == Inputs.UpForward || d == Inputs.Forward || d == Inputs.DownForward || d == Inputs.ANY_Forward;
-            bool back = d == Inputs.UpBackward || d == Inputs.Backward || d == Inputs.DownBackward || d == Inputs.ANY_Backward;
+            bool back = IsBack(d);
             bool up = d == Inputs.Up || d == Inputs.UpForward || d == Inputs.UpBackward || d == Inputs.ANY_Up;
             bool down = d == Inputs.Down || d == Inputs.DownForward || d == Inputs.DownBackward || d == Inputs.ANY_Down;
             Hold(forward ? self.direction : back ? -self.direction : 0, up, down);
+        }
+
+        static bool IsBack(Inputs d)
+        {
+            return d == Inputs.UpBackward || d == Inputs.Backward || d == Inputs.DownBackward || d == Inputs.ANY_Backward;
         }
 
         /// <summary>
@@ -399,10 +426,24 @@ namespace MyFightEngine
         /// </summary>
         bool Special(AIState s, SpecialMove m)
         {
-            int idx = stepFrame / 2;
-            if (idx < m.motion.Length)
+            if (motionStep < m.motion.Length)
             {
-                Hold(m.motion[idx]);
+                Inputs d = m.motion[motionStep];
+                int back = self.direction == 1 ? Input.LEFT : Input.RIGHT;
+                if (motionFrames == 0 && IsBack(d) && !PrevInput.buttons[back] && sinceBackTap < 0.3f)
+                {
+                    // Pressing back again now would dash away (the fighter's double tap lasts
+                    // a quarter second), so the step before is held a little longer.
+                    if (motionStep > 0)
+                        Hold(m.motion[motionStep - 1]);
+                    return false;
+                }
+                Hold(d);
+                if (++motionFrames == 2)
+                {
+                    motionStep++;
+                    motionFrames = 0;
+                }
                 return false;
             }
             Hold(m.motion[m.motion.Length - 1]);

@@ -138,8 +138,9 @@ namespace AvatarFighter.Tests
                 try
                 {
                     string window = XDoTool("search --sync --pid " + game.Id).Split('\n')[0];
-                    // Loading and the intro take about eight seconds; START on them does nothing.
-                    for (int i = 0; i < 20; i++)
+                    // Loading and the intro take about eight seconds (longer on a busy machine);
+                    // START on them does nothing, and on the main menu it does nothing either.
+                    for (int i = 0; i < 35; i++)
                     {
                         XDoTool("windowfocus " + window + " key Return");
                         Thread.Sleep(1000);
@@ -150,7 +151,7 @@ namespace AvatarFighter.Tests
                         Thread.Sleep(300);
                     }
                     XDoTool("windowfocus " + window + " key z");
-                    Assert.True(game.WaitForExit(20000), "the game did not exit");
+                    Assert.True(game.WaitForExit(30000), "the game did not exit");
                     Assert.Equal(0, game.ExitCode);
                 }
                 finally

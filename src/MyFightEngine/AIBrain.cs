@@ -45,7 +45,6 @@ namespace MyFightEngine
         int stepFrame;
         int motionStep;
         int motionFrames;
-        float sinceBackTap;
         bool pressed;
         float thinkTimer;
         bool guard;
@@ -130,9 +129,6 @@ namespace MyFightEngine
                     stepFrame++;
             }
 
-            // A second press of back within the fighter's double tap dashes away.
-            int back = self.direction == 1 ? Input.LEFT : Input.RIGHT;
-            sinceBackTap = Input.buttons[back] && !PrevInput.buttons[back] ? 0 : sinceBackTap + dt;
             lastY = self.Position.Y;
         }
 
@@ -429,15 +425,6 @@ namespace MyFightEngine
             if (motionStep < m.motion.Length)
             {
                 Inputs d = m.motion[motionStep];
-                int back = self.direction == 1 ? Input.LEFT : Input.RIGHT;
-                if (motionFrames == 0 && IsBack(d) && !PrevInput.buttons[back] && sinceBackTap < 0.3f)
-                {
-                    // Pressing back again now would dash away (the fighter's double tap lasts
-                    // a quarter second), so the step before is held a little longer.
-                    if (motionStep > 0)
-                        Hold(m.motion[motionStep - 1]);
-                    return false;
-                }
                 Hold(d);
                 if (++motionFrames == 2)
                 {

@@ -556,8 +556,9 @@ namespace MyFightEngine
                 return;
             }
 
-            // A second tap of forward or back within DASH_TAP_TIME dashes.
-            int tap = Pressed(ForwardBtn) ? ForwardBtn : Pressed(BackBtn) ? BackBtn : -1;
+            // A second tap of forward or back within DASH_TAP_TIME dashes; a diagonal with down
+            // held is part of a motion, not a tap.
+            int tap = HoldingDown ? -1 : Pressed(ForwardBtn) ? ForwardBtn : Pressed(BackBtn) ? BackBtn : -1;
             if (tap != -1)
             {
                 if (tap == tapButton && tapTimer > 0)

@@ -137,7 +137,7 @@ namespace AvatarFighter.Tests
             {
                 try
                 {
-                    string window = XDoTool("search --sync --pid " + game.Id).Split('\n')[0];
+                    string window = XDoTool("search --sync --onlyvisible --pid " + game.Id).Split('\n')[0];
                     // Loading and the intro take about eight seconds (longer on a busy machine);
                     // START on them does nothing, and on the main menu it does nothing either.
                     for (int i = 0; i < 35; i++)
@@ -145,11 +145,13 @@ namespace AvatarFighter.Tests
                         XDoTool("windowfocus " + window + " key Return");
                         Thread.Sleep(1000);
                     }
-                    for (int i = 0; i < 7; i++)
+                    // EXIT is the last row; the list stops there. A frame apart on a busy machine.
+                    for (int i = 0; i < 10; i++)
                     {
                         XDoTool("windowfocus " + window + " key Down");
-                        Thread.Sleep(300);
+                        Thread.Sleep(400);
                     }
+                    Thread.Sleep(1000);
                     XDoTool("windowfocus " + window + " key z");
                     Assert.True(game.WaitForExit(30000), "the game did not exit");
                     Assert.Equal(0, game.ExitCode);

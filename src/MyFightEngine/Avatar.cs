@@ -372,9 +372,12 @@ namespace MyFightEngine
                 throwEscape = THROW_ESCAPE_TIME;
 
             UpdateAnim(gameTime);
+            // The bounds are measured from the midpoint before this move; measured after it, a
+            // fighter walking away would drag the midpoint along, and the opponent with it.
+            float minX = opponent != null ? FightEngine.AVA_MIN_X : 0, maxX = opponent != null ? FightEngine.AVA_MAX_X : 0;
             Move(dt);
             Act();
-            KeepApart();
+            KeepApart(minX, maxX);
         }
 
         /// <summary>
@@ -666,7 +669,7 @@ namespace MyFightEngine
         /// <summary>
         /// Stays within the stage bounds and does not pass through the opponent on the ground.
         /// </summary>
-        void KeepApart()
+        void KeepApart(float minX, float maxX)
         {
             Avatar op = opponent;
             if (op == null)
@@ -678,7 +681,7 @@ namespace MyFightEngine
                 side = _position.X != op._position.X ? Math.Sign(_position.X - op._position.X) : -direction;
                 _position.X = op._position.X + side * MIN_DISTANCE;
             }
-            _position.X = MathHelper.Clamp(_position.X, FightEngine.AVA_MIN_X, FightEngine.AVA_MAX_X);
+            _position.X = MathHelper.Clamp(_position.X, minX, maxX);
             // Pinned at the edge: the opponent gives way instead.
             if (side != 0 && Math.Abs(_position.X - op._position.X) < MIN_DISTANCE)
                 op._position.X = _position.X - side * MIN_DISTANCE;

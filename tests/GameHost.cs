@@ -25,6 +25,7 @@ namespace AvatarFighter.Tests
         readonly MethodInfo pumpEvents;
         TimeSpan total;
         int frames;
+        public static int DrawEvery = 4;
 
         public TestGame()
         {
@@ -43,8 +44,8 @@ namespace AvatarFighter.Tests
             GameTime gameTime = new GameTime(total, FrameTime);
             Update(gameTime);
             // Every fourth frame is drawn, which keeps the run short and still goes through
-            // every screen's drawing.
-            if (++frames % 4 == 0)
+            // every screen's drawing; fights, dear to draw, may draw fewer.
+            if (++frames % DrawEvery == 0)
                 Draw(gameTime);
         }
     }

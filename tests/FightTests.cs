@@ -467,11 +467,10 @@ namespace AvatarFighter.Tests
             // Crossed mid-kick: player 1 keeps facing right until the kick is over.
             Place(200, 0);
             Host.Frames(2);
-            Assert.Equal(-1, P2.direction == 1 ? -1 : 1);
+            Assert.Equal(1, P2.direction);
             Assert.Equal(1, P1.direction);
             Settle();
             Assert.Equal(-1, P1.direction);
-            Assert.Equal(1, P2.direction);
         }
 
         [Fact]

@@ -197,9 +197,9 @@ namespace AvatarFighter.Tests
         }
 
         /// <summary>
-        /// Punches the CPU, down to its last point, until it is knocked out.
+        /// Punches player 2 (or the CPU), down to its last point, until it is knocked out.
         /// </summary>
-        static void KnockOutCpu()
+        static void KnockOutPlayerTwo()
         {
             for (int i = 0; i < 30 && Host.Get(() => FightEngine.Instance.playerDied) == 0; i++)
             {
@@ -241,7 +241,7 @@ namespace AvatarFighter.Tests
 
             // The last round won: the next opponent of the trial ladder, JIMMY.
             Host.Run(() => FightEngine.Instance.p1wins = FightEngine.NUM_ROUNDS - 1);
-            KnockOutCpu();
+            KnockOutPlayerTwo();
             Host.Until(() => StateOf(game) == SingleGame.GameState.ChooseNext, 600);
             Host.Until(() => FightEngine.Instance != null, 240, Buttons.LeftShoulder);
             Assert.IsType<Alien>(P2);
@@ -359,7 +359,7 @@ namespace AvatarFighter.Tests
             Host.Frames(6);
             Assert.True(P1.Health < 100);
             Host.Run(() => fe.p1wins = FightEngine.NUM_ROUNDS - 1);
-            KnockOutCpu();
+            KnockOutPlayerTwo();
             Host.Until(() => Game1.Menus.Count == 2, 600);
             Assert.Equal(new[] { 1, 2 }, Host.Get(() => Game1.Menus.Cast<VSCharacterMenu>().Select(m => m.playerNum).ToArray()));
             Assert.Equal(FightEngine.FightState.FightOver, fe.gameState);
@@ -447,13 +447,13 @@ namespace AvatarFighter.Tests
             Host.Press(0, LP);
             Host.Frames(6);
             Assert.True(P1.Health < 100);
-            KnockOutCpu();
+            KnockOutPlayerTwo();
             Host.Until(() => fe.gameState == FightEngine.FightState.EndRound, 120);
             Assert.False(Perfect(fe));
             Assert.Equal(1, fe.p1wins);
             Host.Until(() => fe.gameState == Fighting, 600);
 
-            KnockOutCpu();
+            KnockOutPlayerTwo();
             Host.Until(() => fe.gameState == FightEngine.FightState.EndRound, 240);
             Assert.True(Perfect(fe));
         }

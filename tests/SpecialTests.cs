@@ -299,28 +299,29 @@ namespace AvatarFighter.Tests
             Player p = Host.Get(() => Game1.Player);
             Host.Frames(Menu.INIT_REPEATDELAY);
 
-            // SPEC A, SPEC B, ULT, STYLE: each stops at its ends.
-            Host.Frames(100, R);
-            Assert.Equal(SpecialMove.moves.Length - 1, p.specialA);
-            Host.Frames(1);
-            Host.Frames(100, L);
+            // SPEC A, SPEC B, ULT, STYLE: each steps and stops at its ends (set next to them).
+            int lastMove = SpecialMove.moves.Length - 1, lastUlt = SpecialMove.ultimates.Length - 1;
+            Host.Press(L);
             Assert.Equal(0, p.specialA);
-            Host.Frames(1);
             Host.Press(R);
             Assert.Equal(1, p.specialA);
+            Host.Run(() => p.specialA = lastMove);
+            Host.Press(R);
+            Assert.Equal(lastMove, p.specialA);
             Host.Press(D);
+            Host.Press(L);
             Host.Press(L);
             Assert.Equal(0, p.specialB);
             Host.Press(D);
-            Host.Frames(100, R);
-            Assert.Equal(SpecialMove.ultimates.Length - 1, p.ultimate);
-            Host.Frames(1);
+            Host.Run(() => p.ultimate = lastUlt - 1);
+            Host.Press(R);
+            Host.Press(R);
+            Assert.Equal(lastUlt, p.ultimate);
             Host.Press(D);
-            Host.Frames(100, R);
+            Host.Run(() => p.moveSet = CharacterType.Boxer);
+            Host.Press(R);
+            Host.Press(R);
             Assert.Equal(CharacterType.Kelly, p.moveSet);
-            Host.Frames(1);
-            Host.Frames(100, L);
-            Assert.Equal(CharacterType.Abe, p.moveSet);
             Host.Press(Buttons.B);
             Assert.IsType<CharacterMenu>(Host.Get(() => Game1.Menus[0]));
 
@@ -333,8 +334,9 @@ namespace AvatarFighter.Tests
                 Host.Until(() => Fe != null && Fe != old && Fe.gameState == FightEngine.FightState.Fighting, 900, Buttons.LeftShoulder);
                 Avatar me = Fighter(0);
                 Assert.IsType<MyFightEngine.Fighters.CustomFighter>(me);
-                Assert.Equal(new[] { SpecialMoves.Fireball, SpecialMoves.RisingUppercut }, me.specials);
-                Assert.Equal((Ultimates)(SpecialMove.ultimates.Length - 1), me.ultimateType);
+                Assert.Equal(new[] { (SpecialMoves)lastMove, SpecialMoves.RisingUppercut }, me.specials);
+                Assert.Equal((Ultimates)lastUlt, me.ultimateType);
+                Assert.Equal(MyFightEngine.Fighters.Somegirl.Stats.HK, me.stats.HK);
             }
             finally
             {

@@ -42,6 +42,8 @@ namespace AvatarFighter.Tests
             pumpEvents.Invoke(platform, null);
             total += FrameTime;
             GameTime gameTime = new GameTime(total, FrameTime);
+            // As MonoGame's own loop does: the audio pool frees the voices that have finished.
+            FrameworkDispatcher.Update();
             Update(gameTime);
             // Every fourth frame is drawn, which keeps the run short and still goes through
             // every screen's drawing; fights, dear to draw, may draw fewer.

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AvatarFighter;
 using Menus;
@@ -190,10 +191,40 @@ namespace AvatarFighter.Tests
             Host.Press(Buttons.A);
             Avatar preview = Host.Get(() => (Avatar)typeof(CharacterMenu).GetField("p1_avatar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu));
             Assert.Equal(AnimationType.Win, preview.AnimationType);
+            // No fight runs yet: the preview draws with the camera it is given.
+            Host.Run(() => preview.xboxAvatar.Draw3(Matrix.CreateLookAt(new Vector3(0, 200, 1334.5f), new Vector3(0, 200, 0), Vector3.Up),
+                Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(22.5f), 16 / 9f, 1, 10000)));
             Assert.Same(menu, Host.Get(() => Game1.Menus[0]));
             Host.Until(() => Game1.Scene[0] is SingleGame, 100);
             Assert.Equal(0, Host.Get(() => Game1.Menus.Count));
             Assert.Equal(SingleGame.GameState.VersusScreen, State(Host.Get(() => (SingleGame)Game1.Scene[0])));
+        }
+
+        [Fact]
+        public void EndingShowsTheCustomFightersWholeGamerPicture()
+        {
+            ToMainMenu();
+            Color[] shown = Host.Get(() =>
+            {
+                GraphicsDevice device = Game1.Instance.GraphicsDevice;
+                // A gamer picture of 64 pixels, green on the left half and blue on the right.
+                Texture2D picture = new Texture2D(device, 64, 64);
+                picture.SetData(Enumerable.Range(0, 64 * 64).Select(i => i % 64 < 32 ? Color.Lime : Color.Blue).ToArray());
+                RenderTarget2D target = new RenderTarget2D(device, 1280, 720);
+                device.SetRenderTarget(target);
+                Game1.Instance.SpriteBatch.Begin();
+                new Ending(new Character { type = CharacterType.Custom }, picture).Render(Vector2.Zero);
+                Game1.Instance.SpriteBatch.End();
+                device.SetRenderTarget(null);
+                Color[] pixels = new Color[1280 * 720];
+                target.GetData(pixels);
+                target.Dispose();
+                picture.Dispose();
+                // The portrait's square is 570..710 across and 190..330 down.
+                return new[] { pixels[260 * 1280 + 600], pixels[260 * 1280 + 680] };
+            });
+            Assert.Equal(Color.Lime, shown[0]);
+            Assert.Equal(Color.Blue, shown[1]);
         }
 
         /// <summary>

@@ -32,6 +32,35 @@ namespace AvatarFighter.Tests
         }
 
         [Fact]
+        public void SelectWithTheCursorPastTheItemsRunsNothing()
+        {
+            MenuTests.ToMainMenu();
+            Menu menu = Host.Get(() =>
+            {
+                Menu m = new Menu();
+                m.addChild(new MenuItem(new Vector2(640, 400), "ONLY", null, m));
+                m.selectedIndex = 1;
+                Game1.Menus.replaceChildren(m);
+                return m;
+            });
+            Host.Frames(Menu.INIT_REPEATDELAY);
+            Host.Press(Buttons.A);
+            Assert.Same(menu, Host.Get(() => Game1.Menus[0]));
+        }
+
+        [Fact]
+        public void GotoAndStopHoldsAPlayingClipOnThatFrame()
+        {
+            MenuItem clip = new MenuItem(Vector2.Zero, "", null, null);
+            clip.play();
+            clip.gotoAndStop(5);
+            clip.Update(new GameTime());
+            Assert.Equal(5, clip.currentFrame);
+            clip.gotoAndStop(clip.MaxFrame);
+            Assert.True(clip.Ended);
+        }
+
+        [Fact]
         public void PurchaseUnlocksTheFullGameWhileTheMenusAreOpen()
         {
             MenuTests.ToMainMenu();
@@ -120,6 +149,39 @@ namespace AvatarFighter.Tests
             {
                 if (Gamer.SignedInGamers[PlayerIndex.One] != null)
                     Host.Run(() => SignedInGamer.SimulateSignOut(PlayerIndex.One));
+            }
+        }
+
+        [Fact]
+        public void NetworkClientSearchesAgainAfterFindingNoSession()
+        {
+            MenuTests.ToMainMenu();
+            NetworkComponent own = Host.Get(() => NetworkComponent.Instance);
+            Host.Run(() => SignedInGamer.SimulateSignIn(PlayerIndex.One, "Tester"));
+            try
+            {
+                Host.Run(() =>
+                {
+                    // The two-machine mode's client; no other machine is on the link.
+                    NetworkComponent client = new NetworkComponent(Game1.Instance);
+                    GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60));
+                    client.Update(frame);
+                    IAsyncResult first = client.async_;
+                    Assert.NotNull(first);
+                    client.Update(frame);
+                    Assert.Null(client.async_);
+                    client.Update(frame);
+                    Assert.NotNull(client.async_);
+                    Assert.NotSame(first, client.async_);
+                });
+            }
+            finally
+            {
+                Host.Run(() =>
+                {
+                    NetworkComponent.Instance = own;
+                    SignedInGamer.SimulateSignOut(PlayerIndex.One);
+                });
             }
         }
 

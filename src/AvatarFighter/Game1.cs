@@ -86,7 +86,7 @@ namespace AvatarFighter
         }
         public static void Log(string msg)
         {
-
+            System.Diagnostics.Debug.WriteLine(msg);
         }
         public static event EventHandler<SignedOutEventArgs> signedOutHandler;
         public static event EventHandler<SignedInEventArgs> signedInHandler;

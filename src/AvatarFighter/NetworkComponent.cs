@@ -415,13 +415,15 @@ namespace AvatarFighter
                                 if (async_.IsCompleted)
                                 {
                                     AvailableNetworkSessionCollection availableSessions = NetworkSession.EndFind(async_);
+                                    async_ = null;
 
-                                    // Joins the first session found; an empty result throws, and
-                                    // the catch only logs.
+                                    // Joins the first session found; after an empty result the
+                                    // next update searches again.
+                                    if (availableSessions.Count == 0)
+                                        break;
                                     session_ = NetworkSession.Join(availableSessions[0]);
                                         session_.SimulatedLatency = TimeSpan.FromMilliseconds(latency);
                                         session_.SimulatedPacketLoss = packetLoss;
-                                    async_ = null;
 
                                     gameState = GameState.ConnectedClient;
 
@@ -501,10 +503,11 @@ namespace AvatarFighter
 
                 #endregion
                 }
-                catch
+                catch (Exception e)
                 {
-                    // Every error in the network update is swallowed here, so a desync only shows
-                    // up in the log.
+                    // Every error in the network update is logged and swallowed here, so a desync
+                    // only shows up in the log.
+                    Game1.Log(e.ToString());
                     for (int i = 0; i < log.Count; i++)
                         Game1.Log(i + " :" + log[i]);
                 }

@@ -351,8 +351,10 @@ namespace AvatarFighter
             Vector3 rot = Rotation;
 
             // Angle in the XZ plane from the camera to the avatar. It is added to the yaw so the
-            // model turns with the camera's viewing angle.
-            float camAngleY = (float)Math.Atan2(pos.Z - v.Translation.Z, pos.X - FightEngine.Instance.camPos.X);
+            // model turns with the camera's viewing angle: the fight's camera while an engine
+            // runs (afterimages turn as the fighter does on screen), else the camera of v.
+            float camX = FightEngine.Instance != null ? FightEngine.Instance.camPos.X : Matrix.Invert(v).Translation.X;
+            float camAngleY = (float)Math.Atan2(pos.Z - v.Translation.Z, pos.X - camX);
 
             Matrix rotateTurn = Matrix.CreateRotationY(camAngleY);
             Matrix modelWorld =

@@ -178,9 +178,9 @@ namespace Menus
                     if (!AvatarFighter.Game1.PrevInput.buttons[MyInput.Input.A] && playerInput[MyInput.Input.A])
                     {
                         AvatarFighter.Sound.Play(AvatarFighter.Sounds.LightHit);
-                        // SelectedItem can be null here when selectedIndex is out of range or the
-                        // child is not a MenuItem.
-                        if (SelectedItem.execFunc != null)
+                        // SelectedItem is null when selectedIndex is out of range or the child is
+                        // not a MenuItem; then there is nothing to run.
+                        if (SelectedItem != null && SelectedItem.execFunc != null)
                         {
                             try
                             {

@@ -130,11 +130,12 @@ namespace Menus
         public override void Update(GameTime gameTime)
         {
             // Any of the four pads can start; the last one pressing in a frame becomes player 1.
+            // Once START was taken, the sign-in steps keep that player.
             for (int i = 0; i < 4; i++)
             {
                 GamePadState state = GamePad.GetState((PlayerIndex)i);
 
-                if (state.Buttons.A == ButtonState.Pressed || GamePad.GetState((PlayerIndex)i).Buttons.Start == ButtonState.Pressed)
+                if (this.state == MenuState.PressStart && (state.Buttons.A == ButtonState.Pressed || GamePad.GetState((PlayerIndex)i).Buttons.Start == ButtonState.Pressed))
                 {
                     // Press handling stops while the Guide is open, and ProcessState is skipped
                     // for that frame too.

@@ -200,6 +200,7 @@ namespace MovieClips
         public void gotoAndStop(int frame)
         {
             currentFrame = frame;
+            stop();
         }
 
         public virtual void stop()

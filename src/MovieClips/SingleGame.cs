@@ -686,7 +686,7 @@ namespace MovieClips
             DrawRoundedRectangle(new Rectangle(560, 180, 160, 165));
 
             if (custom != null && cType == CharacterType.Custom)
-                SpriteBatch.Draw(custom, new Vector2(570, 190), profileRect, Color.White);
+                SpriteBatch.Draw(custom, new Rectangle(570, 190, 140, 140), Color.White);
             else
             SpriteBatch.Draw(profilePic, new Vector2(570, 190), profileRect, Color.White);
             for (int i = 0; i < text.Length; i++)

@@ -18,6 +18,7 @@ namespace AvatarFighter
         public Rectangle collision;
         public Rectangle collision2;
         public int mayaFrameIdx;
+        public int repeats;
         public Texture2D texture;
 
         public Frame(string texFile, int damage, Rectangle hitArea, Rectangle collision, Rectangle collision2, int repeats)
@@ -27,6 +28,7 @@ namespace AvatarFighter
             this.hitArea = hitArea;
             this.collision = collision;
             this.collision2 = collision2;
+            this.repeats = repeats;
             mayaFrameIdx = int.Parse(this.texFile);
             texture = Game1.Instance.Content.Load<Texture2D>(TEXTURE);
         }

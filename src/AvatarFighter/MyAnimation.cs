@@ -96,10 +96,11 @@ namespace AvatarFighter
                             fuck++;
                         }
                         while (line.Split(',').Length > 1);
-                        // If the name is not in the enum, or a line fails to parse, or the name
-                        // appears twice, that block is dropped and reading goes on from the next
-                        // line.
-                        animT.Add(t, frames.ToArray());
+                        // If the name is not in the enum, or a line fails to parse, that block is
+                        // dropped and reading goes on from the next line. A name that appears
+                        // twice keeps its first block; line already holds the next name.
+                        if (!animT.ContainsKey(t))
+                            animT.Add(t, frames.ToArray());
                     }
                     catch
                     {
@@ -119,6 +120,7 @@ namespace AvatarFighter
             foreach (var a in animations)
             {
                 System.Console.WriteLine(a.Key);
+                System.Console.WriteLine(a.Value.Length > 0 ? a.Value[0].repeats : 1);
                 foreach (var f in a.Value)
                 {
                     System.Console.Write(string.Format("{0}, {1}, {2}, {3}, {4}\n", f.texFile, f.damage, f.hitArea, f.collision, f.collision2));

@@ -55,14 +55,23 @@ namespace Menus
 				try
 				{
 					GamerProfile profile = Player.gamer.GetProfile();
-					System.IO.Stream pic = profile.GetGamerPicture();
+					Texture2D newTex;
+					using (System.IO.Stream pic = profile.GetGamerPicture())
+						newTex = Texture2D.FromStream(Game1.Instance.GraphicsDevice, pic);
 
-					Texture2D newTex = Texture2D.FromStream(Game1.Instance.GraphicsDevice, pic);
-
+					// The picture of an earlier visit is freed once the new one has loaded.
 					if (playerNum == 1)
+					{
+						if (custom_1 != null)
+							custom_1.Dispose();
 						custom_1 = newTex;
+					}
 					else
+					{
+						if (custom_2 != null)
+							custom_2.Dispose();
 						custom_2 = newTex;
+					}
 				}
 				catch
 				{

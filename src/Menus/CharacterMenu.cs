@@ -84,8 +84,14 @@ namespace Menus
                 try
                 {
                     GamerProfile profile = Player.gamer.GetProfile();
-                    System.IO.Stream stream = profile.GetGamerPicture();
-                    custom = Texture2D.FromStream(Game1.Instance.GraphicsDevice, stream);
+                    using (System.IO.Stream stream = profile.GetGamerPicture())
+                    {
+                        Texture2D pic = Texture2D.FromStream(Game1.Instance.GraphicsDevice, stream);
+                        // The picture of an earlier visit is freed once the new one has loaded.
+                        if (custom != null)
+                            custom.Dispose();
+                        custom = pic;
+                    }
                 }
                 catch
                 {

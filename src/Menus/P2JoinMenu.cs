@@ -45,6 +45,7 @@ namespace Menus
                             // Replaces this menu with the versus selection for player 2.
                             Game1.Menus.removeChild(this);
                             Game1.Menus.addChild(new VSCharacterMenu(2));
+                            return;
                         }
                     }
                 }

@@ -129,8 +129,8 @@ namespace MovieClips
                     Vector2 wordDim = MeasureLine(words[i] + " ") * baseScale;
                     wordDim.Y = lineSpace;
                     // Wrapping is per tag run: pos restarts at zero for every run, so a later run
-                    // does not wrap with the words before it.
-                    if (pos.X + wordDim.X > width)
+                    // does not wrap with the words before it. A run's first word never wraps.
+                    if (pos.X > 0 && pos.X + wordDim.X > width)
                     {
                         pos.X = 0;
                         // This overload steps down 1.25 line spaces per wrap, while the tagged
@@ -251,7 +251,7 @@ namespace MovieClips
                 {
                     Vector2 wordDim = MeasureLine(words[i] + " ") * baseScale;
                     wordDim.Y = lineSpace;
-                    if (pos.X + wordDim.X > width)
+                    if (pos.X > 0 && pos.X + wordDim.X > width)
                     {
                         pos.X = 0;
                         pos.Y = pos.Y + wordDim.Y;

@@ -1092,6 +1092,9 @@ namespace MyFightEngine
             rtargs.Clear();
             rtargs = null;
 
+            shadowTarget.Dispose();
+            groundVertices.Dispose();
+
             Instance = null;
             UnloadFighters();
         }

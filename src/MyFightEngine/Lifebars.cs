@@ -132,7 +132,7 @@ namespace MyFightEngine
             Game1.Instance.SpriteBatch.Draw(texture, new Vector2(580 - p1Health * 4, 77), new Rectangle(406 - (int)(p1Health * 4), 50, (int)(p1Health * 4), 35), Color.White, 0, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.1f);
 
             //p2 health - former health red part
-            Game1.Instance.SpriteBatch.Draw(texture, new Vector2(700, 77), new Rectangle(406 - (int)(p2prevHealth * 4), 50, (int)p2prevHealth * 4, 35), new Color(255, 0, 0, 192), 0, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.1f);
+            Game1.Instance.SpriteBatch.Draw(texture, new Vector2(700, 77), new Rectangle(406 - (int)(p2prevHealth * 4), 50, (int)p2prevHealth * 4, 35), new Color(255, 0, 0, 192), 0, Vector2.Zero, Vector2.One, SpriteEffects.FlipHorizontally, 0.1f);
             //p2 health - latest health part
             Game1.Instance.SpriteBatch.Draw(texture, new Vector2(700, 77), new Rectangle(406 - (int)(p2Health * 4), 50, (int)(p2Health * 4), 35), Color.White, 0, Vector2.Zero, Vector2.One, SpriteEffects.FlipHorizontally, 0.1f);
 

@@ -64,9 +64,8 @@ namespace AvatarFighter.Tests
         public void StartOnTitleMakesPlayerOneAndOpensMainMenuAndBGoesBack()
         {
             ToTitle();
-            Host.Frames(1, 0, Buttons.A);
-            // A pad pressed during the sign-in steps takes nothing over from player 1.
-            Host.Until(() => Game1.Menus[0] is MainMenu, 30, Buttons.A);
+            Host.Press(0, Buttons.A);
+            Host.Until(() => Game1.Menus[0] is MainMenu, 30);
             Assert.Equal(PlayerIndex2, Host.Get(() => Game1.Player.Input.playerIndex));
             Assert.Null(Host.Get(() => Game1.Player.gamer));
             Host.Frames(Menu.INIT_REPEATDELAY);

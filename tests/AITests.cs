@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Menus;
 using MovieClips;
@@ -22,7 +23,8 @@ namespace AvatarFighter.Tests
 
         /// <summary>
         /// RYAN on pad 1 against a CPU fighter that far to his right, the round already under way,
-        /// with the CPU's strength set from the DIFFICULTY setting and the ladder's step.
+        /// with the CPU's strength set from the DIFFICULTY setting and the ladder's step. The CPU's
+        /// dice are seeded, so that its choices are the same on every run.
         /// </summary>
         static void Fight(CharacterType cpu, float apart, AIBrain.AI_Difficulty setting, int ladder)
         {
@@ -36,6 +38,7 @@ namespace AvatarFighter.Tests
                     new Character { type = cpu, name = FightEngine.CharacterName(cpu, null) }));
                 FightEngine.Instance.ChangeState(FightEngine.FightState.Fighting);
                 Cpu._position.X = You._position.X + apart;
+                typeof(AIBrain).GetField("random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Random(1));
             });
         }
 

@@ -228,10 +228,12 @@ namespace AvatarFighter.Tests
         }
 
         /// <summary>
-        /// Punches player 2 (or the CPU), down to its last point, until it is knocked out.
+        /// Punches player 2 (or the CPU, whose brain is taken so that it stands still), down to
+        /// its last point, until it is knocked out.
         /// </summary>
         static void KnockOutPlayerTwo()
         {
+            Host.Run(() => FightEngine.Instance.avatars[1].brain = null);
             for (int i = 0; i < 30 && Host.Get(() => FightEngine.Instance.playerDied) == 0; i++)
             {
                 Settle();
@@ -244,12 +246,13 @@ namespace AvatarFighter.Tests
         }
 
         /// <summary>
-        /// Walks player 1, down to his last point, into the CPU until it knocks him out.
+        /// Leaves player 1, down to his last point, standing until the CPU walks in and knocks him
+        /// out (a held direction would block once the CPU jumps over him).
         /// </summary>
         static void LoseToCpu()
         {
             Host.Run(() => FightEngine.Instance.avatars[0].Health = 1);
-            Host.Until(() => FightEngine.Instance.playerDied == 1, 1200, Buttons.DPadRight);
+            Host.Until(() => FightEngine.Instance.playerDied == 1, 1200);
         }
 
         [Fact]

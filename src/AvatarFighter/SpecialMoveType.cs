@@ -3,7 +3,7 @@ namespace AvatarFighter
     /// <summary>
     /// ChargingMove is zero, so an unset value reads as ChargingMove.
     /// </summary>
-    public enum Typsdf
+    public enum SpecialMoveType
     {
         ChargingMove,
         AntiAir,

@@ -285,12 +285,12 @@ namespace AvatarFighter
             for (int i = 0; i < avatarDescription.Description.Length; )
             {
                 int j = 0;
-                string o = "";
+                string line = "";
 
                 for (; i+ j < avatarDescription.Description.Length && j < 32; j++ )
-                    o += String.Format("{0},", avatarDescription.Description[i + j]);
+                    line += String.Format("{0},", avatarDescription.Description[i + j]);
                 i += j;
-                Game1.Log(String.Format("{0}",o));
+                Game1.Log(String.Format("{0}",line));
 
                 
             }

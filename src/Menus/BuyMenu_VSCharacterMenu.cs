@@ -220,18 +220,18 @@ namespace Menus
 		public static bool secondVSMenu = false;
 
 		float readyTimer = 0;
-		public void Update2(GameTime gameTime)
+		public void StartVersusWhenPicked(GameTime gameTime)
 		{
 			CharacterType c1 = CharacterType.Abe;
 			CharacterType c2 = CharacterType.Abe;
-			int op = 0;
+			int pickedCount = 0;
 			foreach (Menu m in Game1.Menus)
 			{
 				if (m is VSCharacterMenu)
 				{
 					VSCharacterMenu mvs = m as VSCharacterMenu;
 					if (mvs.picked)
-						op++;
+						pickedCount++;
 					if (mvs.playerNum == 1)
 						c1 = mvs.character;
 					if (mvs.playerNum == 2)
@@ -240,7 +240,7 @@ namespace Menus
 			}
 			// Both players must have picked; after 1.5 seconds with both picked, the menus are
 			// disposed and the versus game replaces the scene.
-			if (op == 2)
+			if (pickedCount == 2)
 			{
 				if (readyTimer > 1.5f)
 				{
@@ -286,7 +286,7 @@ namespace Menus
 					LoadGamerPics();
 			}
 
-			Update2(gameTime);
+			StartVersusWhenPicked(gameTime);
 			pickTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
 
 			// The avatar reloads whenever the cursor moves, including when the random entry sets

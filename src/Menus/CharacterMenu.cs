@@ -103,14 +103,14 @@ namespace Menus
         {
             LoadGamerPic();
             Game1.Log("loading avatar");
-            var o = new System.Diagnostics.Stopwatch();
-            o.Start();
+            var stopwatch = new System.Diagnostics.Stopwatch();
+            stopwatch.Start();
             // Set to 0 so Update does not reload the Abe avatar that is created just below.
             loadAvatar = 0;
             p1_avatar = FightEngine.CreateAvatar(Player, CharacterType.Abe, Vector2.Zero);
-            o.Stop();
+            stopwatch.Stop();
 
-            Game1.Log(o.Elapsed.ToString());
+            Game1.Log(stopwatch.Elapsed.ToString());
 
             menuWrapping = false;
             float aspectRatio = (float)Game1.Instance.GraphicsDevice.Viewport.Width / (float)Game1.Instance.GraphicsDevice.Viewport.Height;
@@ -227,10 +227,10 @@ namespace Menus
             {
                 Dispose();
                 Game1.Menus.Clear();
-                var mab = new MainMenu();
-                Game1.Menus.addChild(mab);
-                mab.transOn = true;
-                mab.timer = 0.5f;
+                var mainMenu = new MainMenu();
+                Game1.Menus.addChild(mainMenu);
+                mainMenu.transOn = true;
+                mainMenu.timer = 0.5f;
             }
 
             if (p1_avatar != null)

@@ -182,25 +182,25 @@ namespace Menus
 
         public override void Render(Vector2 offs)
         {
-            Color PATRONCOLOR = new Color(new Vector4(0.65f, 0.75f, 1, 1) * .6f);
+            Color ARROWCOLOR = new Color(new Vector4(0.65f, 0.75f, 1, 1) * .6f);
             MovieClip.DrawRoundedRectangle(new Rectangle(305, 385, 688, 260));
 
             MovieClip.SpriteBatch.Draw(UI_MainBG, Vector2.Zero, Color.White);
             MovieClip.SpriteBatch.Draw(UI_Icon, new Vector2(395, SelectedItem.y + 17), new Rectangle(0, 34 + 52, 34, 34), Color.White);
             if (firstVisible > 0)
-                MovieClip.MyDrawString(Game1.pixelFontBig, '\x81'.ToString(), new Vector2(640, 380), FontAlignment.CenterWidth, PATRONCOLOR);
+                MovieClip.MyDrawString(Game1.pixelFontBig, '\x81'.ToString(), new Vector2(640, 380), FontAlignment.CenterWidth, ARROWCOLOR);
             // The arrow glyphs hint that there are hidden items above or below the four-row
             // window.
             if (firstVisible < Count - 4)
-                MovieClip.MyDrawString(Game1.pixelFontBig, '\x80'.ToString(), new Vector2(640, 610), FontAlignment.CenterWidth, PATRONCOLOR);
+                MovieClip.MyDrawString(Game1.pixelFontBig, '\x80'.ToString(), new Vector2(640, 610), FontAlignment.CenterWidth, ARROWCOLOR);
             base.Render(offs);
 
             if (started > 0 || transOn)
             {
                 // Fade opacity ramps from 0 to 1 over the first 0.5 s of the timer, e.g. timer
                 // 0.25 gives half-black.
-                float bop = MathHelper.Clamp(timer / .5f, 0, 1);
-                MovieClip.SpriteBatch.Draw(Game1.pixel, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, bop));
+                float alpha = MathHelper.Clamp(timer / .5f, 0, 1);
+                MovieClip.SpriteBatch.Draw(Game1.pixel, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, alpha));
             }
             
             if (zalnorelGames)

@@ -160,12 +160,12 @@ namespace Menus
             {
                 // Credits scroll speed in px/s: 70 by default, 300 with DOWN held, and backwards
                 // at 150 with UP held.
-                float rawr = 70;
+                float scrollSpeed = 70;
                 if (Player.Input.buttons[Input.DOWN])
-                    rawr = 300;
+                    scrollSpeed = 300;
                 if (Player.Input.buttons[Input.UP])
-                    rawr = -150;
-                credPos.Y += rawr * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    scrollSpeed = -150;
+                credPos.Y += scrollSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
                 // Credits close by themselves after scrolling past y 930, or when B is pressed.
                 if (credPos.Y > 930 || Player.Input.buttons[Input.B])

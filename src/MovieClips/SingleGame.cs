@@ -97,9 +97,9 @@ namespace MovieClips
                 // of the candidates with equal chance; ends when the list is empty.
                 while (indices.Count > 0)
                 {
-                    int o = rand.Next(indices.Count);
-                    fighterList.Add(indices[o]);
-                    indices.RemoveAt(o);
+                    int pick = rand.Next(indices.Count);
+                    fighterList.Add(indices[pick]);
+                    indices.RemoveAt(pick);
                 }
 
                 // The mirror match against the player's own character comes second to last and Abe
@@ -329,19 +329,19 @@ namespace MovieClips
         private void RenderPortraits(float offsY)
         {
             // In trial mode after the first fight the portraits are shifted so the column fits the
-            // shorter trial ladder; xx moves the player portrait down 40 and yy moves the opponent
-            // column up 120.
-            int xx = Game1.isTrial && stage > 0? 40:0;
-            int yy = Game1.isTrial && stage > 0 ? -120 : 0;
+            // shorter trial ladder; playerOffsY moves the player portrait down 40 and
+            // opponentOffsY moves the opponent column up 120.
+            int playerOffsY = Game1.isTrial && stage > 0? 40:0;
+            int opponentOffsY = Game1.isTrial && stage > 0 ? -120 : 0;
             if (custom != null)
             {
                 // Drawn twice: a black 142-pixel square behind a 138-pixel image gives a 2-pixel
                 // border around the custom picture.
-                SpriteBatch.Draw(custom, new Rectangle(368, (int)(458f - offsY * 160f+xx), 142, 142), Color.Black);
-                SpriteBatch.Draw(custom, new Rectangle(370, (int)(460f - offsY * 160f+xx), 138, 138), Color.White);
+                SpriteBatch.Draw(custom, new Rectangle(368, (int)(458f - offsY * 160f+playerOffsY), 142, 142), Color.Black);
+                SpriteBatch.Draw(custom, new Rectangle(370, (int)(460f - offsY * 160f+playerOffsY), 138, 138), Color.White);
             }
             else
-            SpriteBatch.Draw(profilePic, new Vector2(370, 460f - offsY * 160f+xx), ProfileRect(p1Fighter.type), Color.White);
+            SpriteBatch.Draw(profilePic, new Vector2(370, 460f - offsY * 160f+playerOffsY), ProfileRect(p1Fighter.type), Color.White);
 
             for (int i = 0; i < fighterList.Count; i++)
             {
@@ -350,7 +350,7 @@ namespace MovieClips
               // Each opponent sits 160 pixels above the previous; with stage 1 the opponent at i =
               // 0 is at y 460 and the next at 300, and already-beaten opponents (i < stage) are
               // drawn gray.
-              SpriteBatch.Draw(profilePic, new Vector2(520, (stage - i - 1) * 160 + 460+yy), ProfileRect(cType), (stage>i)?Color.Gray:Color.White);
+              SpriteBatch.Draw(profilePic, new Vector2(520, (stage - i - 1) * 160 + 460+opponentOffsY), ProfileRect(cType), (stage>i)?Color.Gray:Color.White);
             }
         }
 

@@ -425,7 +425,7 @@ namespace MyFightEngine
                 f.owner = this;
                 f.direction = direction;
                 f.Velocity = new Vector2(direction * Math.Max(Math.Abs(f.Velocity.X), 600), f.Velocity.Y);
-                f.marioed = true;
+                f.reflected = true;
                 Sound.Play(Sounds.HeavyBlock);
                 FightEngine.Instance.TriggerParticle(ParticleType.Magic, f.Position);
                 return false;

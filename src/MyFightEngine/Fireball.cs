@@ -31,7 +31,7 @@ namespace MyFightEngine
         /// Bounced back by a projectile shield: it now belongs to the shield's fighter and flies
         /// on at its velocity until it hits or leaves the stage, whatever its own flight rules.
         /// </summary>
-        public bool marioed;
+        public bool reflected;
 
         /// <summary>
         /// The box it hits with: 120x90 at scale 1, centred on Position.

@@ -22,7 +22,7 @@ namespace MyFightEngine
         float p1Health = 100;
         float p2Health = 100;
 
-        int lastestWin = 0;
+        int latestWin = 0;
         float timer = 0;
 
         public Lifebars()
@@ -36,7 +36,7 @@ namespace MyFightEngine
         {
             // Zero means no win animation is playing; 1 or 2 names the player whose newest marker
             // flashes.
-            lastestWin = player;
+            latestWin = player;
             timer = 0;
         }
 
@@ -44,11 +44,11 @@ namespace MyFightEngine
         {
             // The win animation runs for 0.25s, five 0.05s frames, then the marker goes back to
             // its plain state.
-            if (lastestWin != 0)
+            if (latestWin != 0)
                 timer += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             if (timer > 0.25f)
-                lastestWin = 0;
+                latestWin = 0;
 
             p1Health = p1h;
             p2Health = p2h;
@@ -104,9 +104,9 @@ namespace MyFightEngine
 
                     // Picks one of 30 dial frames laid out six per row, e.g. 0.5 gives frame 15 at
                     // column 3, row 2.
-                    int o = (int)(perc * 30);
-                    int ox = (o % 6) * 100;
-                    int oy = (o / 6) * 100;
+                    int dialFrame = (int)(perc * 30);
+                    int ox = (dialFrame % 6) * 100;
+                    int oy = (dialFrame / 6) * 100;
 
                     sb.Draw(ultIcons, new Vector2(x, y), new Rectangle(100, (int)avatars[i].ultimateType * 100, 100, 100), Color.White, 0, new Vector2(50, 50), scale, SpriteEffects.None, 0.1f);
                     sb.Draw(circleTex, new Vector2(x, y), new Rectangle(ox, oy, 100, 100), new Color(.3f, .3f, .3f, .3f), 0, new Vector2(50, 50), scale * 0.91f, SpriteEffects.None, 0.1f);
@@ -141,7 +141,7 @@ namespace MyFightEngine
             {
                 Game1.Instance.SpriteBatch.Draw(texture, new Vector2(200 + i*36, 140), new Rectangle(0, 86, 34, 34), Color.White, 0, new Vector2(34, 34) / 2, Vector2.One, SpriteEffects.None, 0.1f);
 
-                if (lastestWin == 1 && i == FightEngine.Instance.p1wins - 1)
+                if (latestWin == 1 && i == FightEngine.Instance.p1wins - 1)
                 {
                     // Frame 0 to 4 over the 0.25s animation, stepping 34px along the sprite row.
                     int frame = (int)((timer) / 0.05f);
@@ -155,7 +155,7 @@ namespace MyFightEngine
             {
                 Game1.Instance.SpriteBatch.Draw(texture, new Vector2(1080 - i*36, 140), new Rectangle(0, 86, 34, 34), Color.White, 0, new Vector2(34, 34) / 2, Vector2.One, SpriteEffects.None, 0.1f);
 
-                if (lastestWin == 2 && i == FightEngine.Instance.p2wins - 1)
+                if (latestWin == 2 && i == FightEngine.Instance.p2wins - 1)
                 {
                     int frame = (int)((timer) / 0.05f);
                     Game1.Instance.SpriteBatch.Draw(texture, new Vector2(1080 - i*36, 140), new Rectangle(34 * frame + 1, 86, 34, 34), Color.White, 0, new Vector2(34, 34) / 2, Vector2.One, SpriteEffects.None, 0.1f);

@@ -57,7 +57,7 @@ namespace MyFightEngine
 
         public override void Update(GameTime gameTime)
         {
-            if (marioed)
+            if (reflected)
             {
 
                 base.Update(gameTime);

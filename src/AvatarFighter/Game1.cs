@@ -204,9 +204,6 @@ namespace AvatarFighter
             //this would be a logical spot to load most anything you need
             spriteBatch = new SpriteBatch(GraphicsDevice);
             
-            
-            float ratio = (float)graphics.GraphicsDevice.Viewport.Width
-                / (float)graphics.GraphicsDevice.Viewport.Height;
 
             pixelFontBig = Instance.Content.Load<SpriteFont>("fonts/pixel_48");
             pixelFontSml = Instance.Content.Load<SpriteFont>("fonts/pixel_32");

@@ -57,7 +57,6 @@ namespace AvatarFighter
         /// </summary>
         static void ReadXML(string file)
         {
-            int fuck = 0;
             Dictionary<AnimationType, Frame[]> animT = new Dictionary<AnimationType, Frame[]>();
 
             using (System.IO.StreamReader rdr = new System.IO.StreamReader(file))
@@ -93,7 +92,6 @@ namespace AvatarFighter
                             new Rectangle(int.Parse(cc[2]), int.Parse(cc[4]), int.Parse(cc[6]), int.Parse(cc[8])),
                             new Rectangle(int.Parse(ccc[2]), int.Parse(ccc[4]), int.Parse(ccc[6]), int.Parse(ccc[8])),
                             repeats));
-                            fuck++;
                         }
                         while (line.Split(',').Length > 1);
                         // If the name is not in the enum, or a line fails to parse, that block is

@@ -318,7 +318,6 @@ namespace AvatarFighter
                 {
                     timeToFirstPacket += (float)gameTime.ElapsedGameTime.TotalSeconds;
                 }
-                int blEnd = 0;
                 try
                 {
                 #region Update
@@ -337,7 +336,6 @@ namespace AvatarFighter
                             /* Read in data */
                             while (session_.LocalGamers[0].IsDataAvailable)
                             {
-                                blEnd++;
                                 NetworkGamer sender = null;
                                 // ReceiveData is skipped when the reader has no stream, but the
                                 // packet is processed anyway.
@@ -439,7 +437,6 @@ namespace AvatarFighter
                                     if (Gamer.SignedInGamers[PlayerIndex.One] != null)
                                     {
 
-                                        NetworkSessionProperties properties = new NetworkSessionProperties();
                                             SignedInGamer gamer = Gamer.SignedInGamers[PlayerIndex.One];
 
                                         async_ = NetworkSession.BeginFind
@@ -486,7 +483,6 @@ namespace AvatarFighter
                                 {
                                     if (Gamer.SignedInGamers[PlayerIndex.One] != null)
                                     {
-                                        NetworkSessionProperties properties = new NetworkSessionProperties();
                                         // A system link session for one local and two total gamers
                                         // with no private slots.
                                         async_ = NetworkSession.BeginCreate

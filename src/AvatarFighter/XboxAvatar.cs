@@ -356,7 +356,6 @@ namespace AvatarFighter
             float camX = FightEngine.Instance != null ? FightEngine.Instance.camPos.X : Matrix.Invert(v).Translation.X;
             float camAngleY = (float)Math.Atan2(pos.Z - v.Translation.Z, pos.X - camX);
 
-            Matrix rotateTurn = Matrix.CreateRotationY(camAngleY);
             Matrix modelWorld =
                 Matrix.CreateScale(Scale) *
                 Matrix.CreateFromYawPitchRoll(rot.Y + camAngleY + 3*(float)Math.PI/2f, rot.X, rot.Z) *
@@ -390,7 +389,6 @@ namespace AvatarFighter
             // which must not be null here.
             float camAngleY = (float)Math.Atan2(pos.Z - FightEngine.Instance.view.Translation.Z, pos.X - FightEngine.Instance.camPos.X);
 
-            Matrix rotateTurn = Matrix.CreateRotationY(camAngleY);
             Matrix modelWorld =
                 Matrix.CreateScale(Scale) *
                 Matrix.CreateFromYawPitchRoll(rot.Y + camAngleY + 3 * (float)Math.PI / 2f, rot.X, rot.Z) *

@@ -106,8 +106,6 @@ namespace Menus
             }
             else
             {
-                Vector2 stringSize = Font.MeasureString(text);
-
                 MyDrawString(Font, text, offs, FontAlignment.Center, color, new Vector2(scale, scale), Vector2.One * 2);
             }
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using System.Diagnostics;
 using AvatarFighter;
 using MyInput;
 
@@ -34,10 +33,6 @@ namespace Menus
             {
                 Game1.Scene.addChild(new MenuBG());
             }
-            Stopwatch timer = new Stopwatch();
-            timer.Start();
-            timer.Stop();
-
             font = Game1.pixelFontBig;
 
             delay = 0;

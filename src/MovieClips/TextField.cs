@@ -347,8 +347,6 @@ namespace MovieClips
 
             for (int i = 0; i < lines.Length; i++)
             {
-                Vector2 stringSize = Font.MeasureString(lines[i]);
-
                 float numLines = 0;
                 // An exception in any line stops drawing of that line and every line after it.
                 try { numLines = RenderLine(lines[i], position + drawPosition); }
@@ -384,8 +382,6 @@ namespace MovieClips
 
             for (int i = 0; i < lines.Length; i++)
             {
-                Vector2 stringSize = Font.MeasureString(lines[i]);
-
                 float numLines = 0;
 
                 try { numLines = RenderLine(lines[i], position + drawPosition, color); }

@@ -1268,15 +1268,11 @@ namespace MyFightEngine
 
             SpriteFont font = Game1.pixelFontSml;
 
-            Vector3 nLight = lightDir;
-
             SpriteBatch.End();
 
             GraphicsDevice.BlendState = BlendState.Opaque;
             GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             GraphicsDevice.SamplerStates[0] = SamplerState.LinearWrap;
-            nLight = lightDir;
-            nLight.Normalize();
 
             // Must run before the back buffer is cleared and the ground drawn, because DrawGround
             // reads shadowTarget.

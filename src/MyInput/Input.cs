@@ -198,7 +198,6 @@ namespace MyInput
             }
 
             GamePadState gamepad = GamePad.GetState(playerIndex, GamePadDeadZone.Circular);
-            KeyboardState kbState = Keyboard.GetState();
 
             //Updating controller down pad and Buttons
             buttons[Input.UP] = gamepad.DPad.Up == ButtonState.Pressed;

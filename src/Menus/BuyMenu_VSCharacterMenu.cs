@@ -120,7 +120,7 @@ namespace Menus
 			menuWrapping = false;
 
 			Viewport viewport = Game1.Instance.GraphicsDevice.Viewport;
-			float aspectRatio = (float)viewport.Width / (float)Game1.Instance.GraphicsDevice.Viewport.Height;
+			float aspectRatio = (float)viewport.Width / Game1.Instance.GraphicsDevice.Viewport.Height;
 
 			projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(FOV), aspectRatio, 1.0f, 10000.0f);
 			view = Matrix.CreateLookAt(new Vector3(0, h, 1334.5f), new Vector3(0, h, 0), Vector3.Up);
@@ -129,7 +129,7 @@ namespace Menus
 			int CHAR_OFFSET_Y = 210;
 			int node_SPACING_Y = 58;
 
-			for(CharacterType gameType = CharacterType.Abe; (int)gameType < 8; gameType++)
+			for(CharacterType gameType = CharacterType.Abe; gameType < CharacterType.MAX; gameType++)
 			{
 				Vector2 pos = new Vector2(CHAR_OFFSET_X, Count * node_SPACING_Y + CHAR_OFFSET_Y);
 				string text = gameType.ToString();

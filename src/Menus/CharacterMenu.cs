@@ -113,7 +113,7 @@ namespace Menus
             Game1.Log(stopwatch.Elapsed.ToString());
 
             menuWrapping = false;
-            float aspectRatio = (float)Game1.Instance.GraphicsDevice.Viewport.Width / (float)Game1.Instance.GraphicsDevice.Viewport.Height;
+            float aspectRatio = (float)Game1.Instance.GraphicsDevice.Viewport.Width / Game1.Instance.GraphicsDevice.Viewport.Height;
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(FOV), aspectRatio, 1.0f, 10000);
             view = Matrix.CreateLookAt(new Vector3(0, h, 1334.5f), new Vector3(0, h, 0), Vector3.Up);
             int x = 360;
@@ -121,7 +121,7 @@ namespace Menus
             int spacer = 58;
             // Builds items 0..7 in enum order; their index in the menu is what selectedIndex and
             // the CharacterType casts rely on.
-            for (var c = CharacterType.Abe; (int)c < 8; c = (CharacterType)((int)c + 1))
+            for (var c = CharacterType.Abe; c < CharacterType.MAX; c++)
             {
                 var item = new MenuItem(new Vector2(x, Count * spacer + y), c.ToString(), delegate()
                 {

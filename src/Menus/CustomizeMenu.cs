@@ -67,7 +67,7 @@ namespace Menus
         }
 
         /// <summary>
-        /// Each field stops at its last valid index rather than wrapping; style stops at 5.
+        /// Each field stops at its last valid index rather than wrapping; style stops at Kelly.
         /// </summary>
         public void MenuIncrement()
         {
@@ -83,7 +83,7 @@ namespace Menus
             {
                 Player.specialB++;
             }
-            if (SelectedItem == m_moves && (int)Player.moveSet < 5)
+            if (SelectedItem == m_moves && Player.moveSet < CharacterType.Kelly)
             {
                 Player.moveSet++;
             }
@@ -142,9 +142,9 @@ namespace Menus
             {
                 Player.specialB = (int)MathHelper.Clamp(Player.specialB, 0, SpecialMove.moves.Length - 1);
             }
-            // The range check treats 6 as out of range, but Clamp's upper bound is 6, so a value
-            // of 6 stays 6, above the cap of 5 used by MenuIncrement.
-            if ((int)Player.moveSet >= 6 || Player.moveSet < 0)
+            // The range check treats Custom (6) as out of range, but Clamp's upper bound is 6, so a
+            // value of 6 stays 6, above the cap of Kelly (5) used by MenuIncrement.
+            if (Player.moveSet >= CharacterType.Custom || Player.moveSet < 0)
             {
                 Player.moveSet = (CharacterType)MathHelper.Clamp((int)Player.moveSet, 0, 6);
             }

@@ -71,7 +71,7 @@ namespace Menus
 
             // Only the first four items start visible (maxShown). In trial mode there are six
             // items, so OPTIONS and EXIT start hidden until the list scrolls.
-            for (int x = 4; x < Count; x++)
+            for (int x = maxShown; x < Count; x++)
             {
                 this[x].visible = false;
             }
@@ -191,7 +191,7 @@ namespace Menus
                 MovieClip.MyDrawString(Game1.pixelFontBig, '\x81'.ToString(), new Vector2(640, 380), FontAlignment.CenterWidth, ARROWCOLOR);
             // The arrow glyphs hint that there are hidden items above or below the four-row
             // window.
-            if (firstVisible < Count - 4)
+            if (firstVisible < Count - maxShown)
                 MovieClip.MyDrawString(Game1.pixelFontBig, '\x80'.ToString(), new Vector2(640, 610), FontAlignment.CenterWidth, ARROWCOLOR);
             base.Render(offs);
 

@@ -309,9 +309,9 @@ namespace Menus
                         // The pulse runs from the pale blue tint to white over frames 0..14, then
                         // back over 15..30.
                         if (this.flashFrame < 15)
-                            mi.Render(Position + offs + scale, Color.Lerp(deselectClr, Color.White, ((float)flashFrame / 15f)));
+                            mi.Render(Position + offs + scale, Color.Lerp(deselectClr, Color.White, flashFrame / 15f));
                         else
-                            mi.Render(Position + offs + scale, Color.Lerp(Color.White, deselectClr, ((float)(flashFrame - 15) / 15f)));
+                            mi.Render(Position + offs + scale, Color.Lerp(Color.White, deselectClr, (flashFrame - 15) / 15f));
                     }
                 }
                 else if (mi.color != Color.White)

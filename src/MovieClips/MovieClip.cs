@@ -231,9 +231,9 @@ namespace MovieClips
             // Panels smaller than one cell shrink the corners. For a 40-wide rect, scaleX = 0.5,
             // so the width grows by 40 and X moves back by 20.
             if (rect.Width < SECTSIZE)
-                scaleX = (float)rect.Width / (float)SECTSIZE;
+                scaleX = (float)rect.Width / SECTSIZE;
             if (rect.Height < SECTSIZE)
-                scaleY = (float)rect.Height / (float)SECTSIZE;
+                scaleY = (float)rect.Height / SECTSIZE;
             rect.Width += (int)(MovieClip.SECTSIZE * scaleX);
             rect.Height += (int)(MovieClip.SECTSIZE * scaleY);
             rect.X -= (int)(MovieClip.SECTSIZE / 2 * scaleX);

@@ -149,7 +149,7 @@ namespace MovieClips
 
                     // Draw the text here:
                     if (shadow)
-                        MovieClip.MyDrawString(Font, words[i], BasePosition + pos, FontAlignment.Left, color, new Vector2(baseScale, baseScale), Vector2.One * 2, new Color(0, 0, 0, (int)(byte)(color.A * 192 / 255)), new Vector2(width, 0));
+                        MovieClip.MyDrawString(Font, words[i], BasePosition + pos, FontAlignment.Left, color, new Vector2(baseScale, baseScale), Vector2.One * 2, new Color(0, 0, 0, color.A * 192 / 255), new Vector2(width, 0));
                     else
                         this.SpriteBatch.DrawString(Font, words[i], BasePosition + pos, color, 0f, Vector2.Zero, baseScale, SpriteEffects.None, 0.1f);
                     pos.X = pos.X + wordDim.X;
@@ -338,11 +338,11 @@ namespace MovieClips
             {
                 // Alignment happens in two steps: the anchor moves here to the middle or right
                 // edge, and RenderLine then pulls each line back by its measured width.
-                drawPosition.X = drawPosition.X + (int)(width / 2);
+                drawPosition.X = drawPosition.X + width / 2;
             }
             if (alignment == FontAlignment.Right)
             {
-                drawPosition.X = drawPosition.X + (int)width;
+                drawPosition.X = drawPosition.X + width;
             }
 
             for (int i = 0; i < lines.Length; i++)
@@ -353,7 +353,7 @@ namespace MovieClips
                 catch { break; }
                 // Line gap is the height returned by RenderLine plus a third of lineSpace,
                 // truncated to int here. The other overload uses float division.
-                drawPosition.Y = drawPosition.Y + (numLines + ((int)(lineSpace / 3)));
+                drawPosition.Y = drawPosition.Y + (numLines + lineSpace / 3);
 
                 // The check runs after drawing, so the last line can pass the height. Only later
                 // lines are skipped.
@@ -373,11 +373,11 @@ namespace MovieClips
 
             if (alignment == FontAlignment.Center)
             {
-                drawPosition.X = drawPosition.X + (int)(width / 2);
+                drawPosition.X = drawPosition.X + width / 2;
             }
             if (alignment == FontAlignment.Right)
             {
-                drawPosition.X = drawPosition.X + (int)width;
+                drawPosition.X = drawPosition.X + width;
             }
 
             for (int i = 0; i < lines.Length; i++)

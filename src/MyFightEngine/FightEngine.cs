@@ -162,7 +162,7 @@ namespace MyFightEngine
             }
 
             Matrix View = Matrix.CreateLookAt(new Vector3(0.0f, 0.0f, 900), new Vector3(0.0f, 0.0f, 0.0f), Vector3.Up);
-            Matrix Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), (float)Game1.Instance.GraphicsDevice.Viewport.AspectRatio, 0.01f, 20000.0f);
+            Matrix Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), Game1.Instance.GraphicsDevice.Viewport.AspectRatio, 0.01f, 20000.0f);
 
             foreach (ModelMesh mesh in model.Meshes)
             {
@@ -333,7 +333,7 @@ namespace MyFightEngine
         protected void LoadContent()
         {
             Viewport view = graphics.GraphicsDevice.Viewport;
-            float aspectRatio = (float)view.Width / (float)graphics.GraphicsDevice.Viewport.Height;
+            float aspectRatio = (float)view.Width / graphics.GraphicsDevice.Viewport.Height;
 
             projection = Matrix.CreatePerspectiveFieldOfView
             (
@@ -1182,7 +1182,7 @@ namespace MyFightEngine
                     // Advances FadeIn -> Animate -> FadeOut -> past the last value each time the
                     // timer runs out. Animate lasts 0.5 s and each fade lasts fadeSpeed (0.25 s),
                     // so a full pause takes about 1 s.
-                    state = (State)((int)state + 1);
+                    state++;
                     if (state == State.Animate)
                     {
                         timer = 0.5f;
@@ -1195,7 +1195,7 @@ namespace MyFightEngine
 
                 // Past FadeOut the state only keeps counting up, so inProgress is cleared here;
                 // Render draws the dim overlay only while inProgress is true.
-                if ((int)state > (int)State.FadeOut)
+                if (state > State.FadeOut)
                 {
                     inProgress = false;
                 }

@@ -12,8 +12,6 @@ using MyFightEngine.Fighters;
 using AvatarFighter;
 using MovieClips;
 using MyInput;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Content;
 
 using ProjectMercury;
 using ProjectMercury.Modifiers;

@@ -9,7 +9,7 @@ using Xunit;
 namespace AvatarFighter.Tests
 {
     /// <summary>
-    /// Job 13: the CPU opponent, its choices and its strength.
+    /// The CPU opponent, its choices and its strength.
     /// </summary>
     public class AITests
     {

@@ -14,7 +14,7 @@ using Xunit;
 namespace AvatarFighter.Tests
 {
     /// <summary>
-    /// Jobs 6, 8, 9, 11 and 12: character select, the ladder, a fight, the pause menu and versus;
+    /// Character select, the ladder, a fight, the pause menu and versus;
     /// then the rules of a fight they rest on.
     /// </summary>
     public class FightTests : IDisposable

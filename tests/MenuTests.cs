@@ -9,7 +9,7 @@ using Xunit;
 namespace AvatarFighter.Tests
 {
     /// <summary>
-    /// Jobs 1 to 5: the start, the title, the main menu, the buy screen and the options.
+    /// The start, the title, the main menu, the buy screen and the options.
     /// </summary>
     public class MenuTests
     {

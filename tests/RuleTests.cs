@@ -13,7 +13,7 @@ using Xunit;
 namespace AvatarFighter.Tests
 {
     /// <summary>
-    /// The rules the menu jobs rest on, job 14 (sign-in and sign-out), and the start command.
+    /// The rules the menus rest on, sign-in and sign-out, and the start command.
     /// </summary>
     public class RuleTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace AvatarFighter.Tests
 {
     /// <summary>
-    /// Jobs 7 (customize), 10 (specials, projectiles, ultimates) and the MOVE LIST of 11, and the
+    /// Customize, the specials, projectiles and ultimates, and the pause menu's MOVE LIST, and the
     /// rules they rest on: motion matching, one projectile, clashes, the ultimate's cooldown and
     /// the impressive finish.
     /// </summary>

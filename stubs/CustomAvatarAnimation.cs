@@ -48,19 +48,15 @@ namespace CustomAvatarAnimation
         /// </summary>
         public const int BoneCount = 71;
 
-        readonly string name;
         readonly TimeSpan length;
         readonly List<Keyframe>[] boneKeyframes = new List<Keyframe>[BoneCount];
-        readonly List<ExpressionKeyframe> expressionKeyframes;
         readonly Matrix[] boneTransforms = new Matrix[BoneCount];
         TimeSpan currentPosition;
 
         public CustomAvatarAnimationPlayer(string name, TimeSpan length, List<Keyframe> keyframes,
             List<ExpressionKeyframe> expressionKeyframes)
         {
-            this.name = name;
             this.length = length;
-            this.expressionKeyframes = expressionKeyframes;
             for (int i = 0; i < BoneCount; i++)
                 boneKeyframes[i] = new List<Keyframe>();
             foreach (Keyframe k in keyframes)

@@ -81,7 +81,8 @@ namespace KeyboardPads
         // The XNA button on each of SDL's game controller buttons of a virtual controller.
         static readonly Buttons[] buttons =
         {
-            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, 0, Buttons.Start, 0, 0,
+            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, Buttons.None, Buttons.Start,
+            Buttons.None, Buttons.None,
             Buttons.LeftShoulder, Buttons.RightShoulder,
             Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight,
         };
@@ -97,7 +98,7 @@ namespace KeyboardPads
             joystick = Sdl.SDL_JoystickOpen(index);
             if (joystick == IntPtr.Zero)
                 throw new InvalidOperationException("SDL_JoystickOpen: " + Marshal.PtrToStringUTF8(Sdl.SDL_GetError()));
-            Set(0);
+            Set(Buttons.None);
         }
 
         /// <summary>
@@ -162,7 +163,7 @@ namespace KeyboardPads
         /// </summary>
         public void Push(Func<Keys, bool> isDown)
         {
-            Buttons held = 0;
+            Buttons held = Buttons.None;
             for (int i = 0; i < order.Length; i++)
                 if (isDown(keys[i]))
                     held |= order[i];
